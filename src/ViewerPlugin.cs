@@ -15,7 +15,7 @@ using DecodeUtils;
 using DecodeUtils.Events;
 using DecodersHandler.Messages;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MPCLogNET.Mp007;
 using MPCLogNET.Mp007.Args;
 using MPCLogNET.Mp007.Headers;

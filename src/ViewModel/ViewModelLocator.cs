@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace SymeRex.ViewModel
 {
