@@ -21,25 +21,19 @@ using MPCLogNET.Mp007.Args;
 using MPCLogNET.Mp007.Headers;
 using MPCLogNET.Mp007.Streams;
 using MPManager.Messages;
-using MPModel;
 using MPModel.Conversions;
-using MPModel.DataObject;
 using MPModel.Enums;
 using MPModel.Interfaces.Plugins;
-using MPModel.Messages.Scope;
-using MPModel.Messages.Viewer;
 using MPModel.Resources;
 using MPModel.Tools;
 using MPModel.Tools.Benchmark;
 using MPModel.Tools.Ini;
 using MPModel.Tools.Wpf;
-using MPSDK.DeviceDevelopment;
-using MPSDK.Tools;
 using SymeRex.Business;
 using SymeRex.ViewerEventArgs;
 using SymeRex.ViewModel;
 using Ookii.Dialogs.Wpf;
-using WPFControls.MPDialog;
+using WPFControls;
 using MessageBox = System.Windows.MessageBox;
 
 namespace SymeRex
@@ -192,7 +186,7 @@ namespace SymeRex
 
             if (message.IsStreamingMp007)
             {
-                if (message.CaptureState == EStreamingCaptureState.CaptureStateStart)
+                if (message.CaptureState == EStreamingCaptureState.Start)
                 {
                     _synchroSpyStartEvent = message.SynchroEvent;
                     Model.MplogPath = message.CaptureFile;
@@ -1003,6 +997,10 @@ namespace SymeRex
             Task.Factory.StartNew(() => InitializeAnalyzer(Model.MplogPath, viewerResetEvent));
 
             viewerResetEvent.WaitOne();
+            if (Analyser == null)
+            {
+                return;
+            }
 
             Task.Factory.StartNew(() => StartLoadStreamingInViewer(Model.MplogPath, Analyser.StreamInput, viewerResetEvent, true, true));
         }
@@ -1042,6 +1040,10 @@ namespace SymeRex
         {
             if (Controller.DecodersManager.DecodersCount <= 1)
             {
+                // Nothing to decode with: no analyser, but StartSpy and the host are released.
+                Analyser = null;
+                viewerResetEvent.Set();
+                _synchroSpyStartEvent.Set();
                 return;
             }
 
@@ -1119,7 +1121,7 @@ namespace SymeRex
             Controller.IsDecoderRunning = false;
             if (!_askStopAnalyse)
             {
-                MessageBoxTools.ShowModal("Unexpected Stop Spy : receive End of file from MP007", "Error Stop Spy", EModalMessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBoxTools.ShowModal("Unexpected Stop Spy : receive End of file from MP007", "Error Stop Spy", EModalMessageBoxButton.Ok, MessageBoxImage.Error);
                 Messenger.Default.Send(new StartStopSpyMessage(false, true));
             }
             Controller.IsMp007 = false;
@@ -1309,7 +1311,7 @@ namespace SymeRex
                     CPersistentContext.ExportColumnsCsvViewer = false;
                     CPersistentContext.ExportFilterCsvViewer = false;
 
-                    if (CPersistentContext.ExportViewerExcelActivate)
+                    if (CPersistentContext.ExportViewerCsvActivate)
                     {
                         Controller.MainViewModel.GridData.GenerateCsvData(fileExportPath);
                     }
@@ -1365,7 +1367,7 @@ namespace SymeRex
 
                 if (_errorLoadTrace)
                 {
-                    return "EXPORT" + ' ' + "FAIL" + ' ' + "VWR2100" + ' ' + string.Format("Error while loading the {0} file ", "mplog");
+                    return "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR2100" + ' ' + string.Format("Error while loading the {0} file ", "mplog");
                 }
                 try
                 {                   
@@ -1379,7 +1381,7 @@ namespace SymeRex
                 }
                 catch (Exception)
                 {
-                    return "EXPORT" + ' ' + "FAIL" + ' ' + "VWR4100" + ' ' + "Error while generating export file";
+                    return "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR4100" + ' ' + "Error while generating export file";
                 }
             }
             var response = "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
@@ -1402,6 +1404,14 @@ namespace SymeRex
             _designHasBeenInit = true;
             _viewerPluginView.Value.RefreshDocks();
             _viewerPluginView.Value.ForceFocus();            
+        }
+
+        /// <summary>
+        /// Binds the dock panels to the current view model again.
+        /// </summary>
+        public override void ReinitDockPanels()
+        {
+            _viewerPluginView.Value.RefreshDocks();
         }
 
         protected override void ChangePlugin()

@@ -12,9 +12,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Alphaleonis.Win32.Filesystem;
 using GalaSoft.MvvmLight.Messaging;
-using AlroLix.Resources;
-using AlroLix.Tools;
-using AlroLix.Tools.Wpf;
+using MPModel.Resources;
+using MPModel.Tools;
+using MPModel.Tools.Wpf;
 using SymeRex.Controls;
 using SymeRex.Controls.TraceViews;
 using SymeRex.Messages;
@@ -226,8 +226,8 @@ namespace SymeRex
             if (MainBand.RenderSize.Width > 0)
                 Messenger.Default.Send(new WindowSizeChangedMessage(MainBand.RenderSize));
 
-            // Close raises Closing, which removes the item from detailsView inside this loop.
-            foreach (var d in detailsView)
+            // Close raises Closing, which removes the item from detailsView, so a copy is walked.
+            foreach (var d in detailsView.ToList())
                 d.Close();
             detailsView.Clear();
         }

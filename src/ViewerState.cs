@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Xml.Serialization;
-using AlroLix.Interfaces.Plugins;
-using AlroLix.Model.TreeModel;
+using MPModel.Interfaces.Plugins;
 
 namespace SymeRex
 {

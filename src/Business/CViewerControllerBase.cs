@@ -27,16 +27,13 @@ using MPModel.Tools.ExtensionMethods;
 using MPModel.Tools.Ini;
 using MPModel.Tools.Wpf;
 using MPModel.EventsArgs;
-using MPModel.Exceptions;
 using MPModel.EventsArgs.Plugins;
-using MPModel.Messages.Scope;
 using MPSDK;
 using SymeRex.Messages;
 using ViewerEventArgs = SymeRex.ViewerEventArgs;
 using SymeRex.ViewModel;
 using SymeRex.Resources;
 using SymeRex.Utils;
-using MPModel.Platform.Messages;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using Directory = Alphaleonis.Win32.Filesystem.Directory;
@@ -1885,11 +1882,10 @@ namespace SymeRex.Business
                 {
                     AvailableSeries.Add(protocolName, MaxOrdonnee);
                     AddSerieTemp(protocolName, MaxOrdonnee++, true);
-
-                    Interface.AddEventHighLevelEvent(cEventBase);
                 }
                 Interface.AddEventHighLevelEvent(cEventBase);
             }
+            SendStatEventBlockFinish();
 
             // Runs synchronously, so the stop events are raised before this method returns.
             Task task = new Task(() => NotifyEndOfRendering(false, true)); task.RunSynchronously();

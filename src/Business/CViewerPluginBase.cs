@@ -12,13 +12,11 @@ using DecodersHandler.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using MPCLogNET;
 using MPCLogNET.Mp007;
-using MPManager;
 using MPManager.Messages;
 using MPModel.Enums;
 using MPModel.EventsArgs;
 using MPModel.EventsArgs.Plugins;
 using MPModel.Interfaces.Plugins;
-using MPModel.Messages.Scope;
 using MPModel.Resources;
 using MPModel.Tools;
 using MPModel.Tools.Benchmark;
@@ -753,6 +751,7 @@ namespace SymeRex.Business
 
             // Start watching
             _synchroStart.Set();
+            flowCaptureStarted.Set();
 
             Controller.LoadStreaming(new LoadInViewerMessage { FilePath = mess.CaptureFile, ShowPopup = true }, flowCaptureStarted, true);
         }
@@ -1104,7 +1103,7 @@ namespace SymeRex.Business
         /// <summary>
         /// Model of the plugin
         /// </summary>
-        protected CViewerModel Model { get; private set; }
+        protected internal CViewerModel Model { get; private set; }
 
         /// <summary>
         /// Name of the plugin
@@ -1225,6 +1224,8 @@ namespace SymeRex.Business
         /// </summary>
         protected CViewerPluginBase()
         {
+            // Code page 1252 (statistics CSV export) is served on .NET only through this provider.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             InitPluginBase();
             
             // Subscribe to LoadInViewer messages

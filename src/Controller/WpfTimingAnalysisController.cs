@@ -36,6 +36,7 @@ namespace SymeRex.Controller
         {
             _mainViewModel = mvm;
             _viewModel = new TimingAnalysisDialogViewModel(this);
+            _viewModel.ProtocolType = CTimingsAnalyseWrapper.EProtocol.ISO_7816;
             TimingAnalysisDialog dialog = new TimingAnalysisDialog() {DataContext = _viewModel};
             ModalDialogTools.ShowModal(dialog);
         }
@@ -127,12 +128,12 @@ namespace SymeRex.Controller
                     }
                 }
 
-                _viewModel.TimingAnalysisTabs = lst;
                 // Deal with errors
                 DataSet errors = new DataSet();
                 errors.ReadXml(errorFilePath);
                 Model.ErrorResults = errors;
                 Model.Results = res;
+                Model.LogTimeUnity = _mainViewModel.Timeunit.ToString();
                 // The filtered view works on a copy, so the raw error results in
                 // Model.ErrorResults stay unchanged.
                 Model.SelectedErrorResults = Model.ErrorResults.Copy();
@@ -167,6 +168,7 @@ namespace SymeRex.Controller
                 ListCollectionView viewErrors = new ListCollectionView(rows) {Filter = ErrorTypeFilter};
                 viewErrors.Refresh();
                 errorTab.Rows = viewErrors;
+                _viewModel.TimingAnalysisTabs = lst;
             }
         }
 
@@ -367,9 +369,8 @@ namespace SymeRex.Controller
                 double min, max;
 
                 // Commas are changed to dots before parsing, so values saved with a comma decimal
-                // separator can still be read. This relies on the current culture using a dot as
-                // the decimal separator. A row whose min or max cannot be parsed is left out.
-                if(Double.TryParse(row["Min"].ToString().Replace(",", "."), out min) && Double.TryParse(row["Max"].ToString().Replace(",", "."), out max))
+                // separator can still be read. A row whose min or max cannot be parsed is left out.
+                if(Double.TryParse(row["Min"].ToString().Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out min) && Double.TryParse(row["Max"].ToString().Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out max))
                 {
                     string unit = Model.MeasuresFormat.Tables["Measure"].Select("Family='" + row["Family"] + "' and Value='" + Int32.Parse(row["Measure"].ToString(), NumberStyles.AllowHexSpecifier).ToString("X8") + "'")[0]["Unit"].ToString();
                     bool enabled = true;

@@ -3,21 +3,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DecoderMPLogC.Interface;
 using GalaSoft.MvvmLight.Messaging;
 using MPLogDrawer;
-using MPLogDrawer.Drawers.Mp500;
-using MPLogDrawer.SuperClasses;
-using MPLogDrawer.Super_classes;
-using MPModel;
 using MPModel.Tools.ExtensionMethods;
 using MPModel.Tools.Wpf;
 using SymeRex.Business;
-using SymeRex.Business.SuperImpose;
 using SymeRex.Controls;
 using SymeRex.Model;
 using SymeRex.ViewModel;
-using DecoderUtils = MPModel.DecoderUtils;
 using DecodeUtils.Events;
 
 
@@ -218,7 +211,7 @@ namespace SymeRex.Controller
                             {
                                 double tempDiff = points[i].XValue - points[i - 1].XValue;
 
-                                if (tempDiff.MpEqual10DigitsPrecision(0))
+                                if (!tempDiff.MpEqual10DigitsPrecision(0))
                                     ViewportData.FreqChanges.Add(new ValueChangeStruct(points[i - 1].XValue, tempDiff));
                             }
                         }

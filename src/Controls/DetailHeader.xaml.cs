@@ -326,9 +326,9 @@ namespace SymeRex.Controls
                 case DetailHeaderType.Eof:
                     return "Eof";
                 case DetailHeaderType.TR0:
-                    return "TR0";
+                    return "Tr0";
                 case DetailHeaderType.TR1:
-                    return "TR1";
+                    return "Tr1";
                 case DetailHeaderType.SofHigh:
                     return "SofHigh";
                 case DetailHeaderType.SofLow:

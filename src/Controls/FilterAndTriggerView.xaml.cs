@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using MPModel.Messages;
 using SymeRex.ViewModel;
-using WPFControls;
 
 namespace SymeRex.Controls
 {

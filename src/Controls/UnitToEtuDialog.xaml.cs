@@ -1,5 +1,4 @@
 using System.Windows;
-using WPFControls;
 using SymeRex.ViewModel;
 
 

@@ -11,8 +11,8 @@ namespace SymeRex.Controls {
         }
 
         /// <summary>
-        /// Defaults to null. The cursor's horizontal position comes from binding Current through
-        /// DateTimeToMarginConverter in the XAML.
+        /// Defaults to null. The cursor's horizontal position comes from binding the cursor view
+        /// model's CursorMargin in the XAML.
         /// </summary>
         public static readonly DependencyProperty ContainerProperty =
                 DependencyProperty.Register("Container", typeof(UIElement), typeof(VerticalCursor), new PropertyMetadata(null));

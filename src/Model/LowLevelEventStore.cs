@@ -5,8 +5,6 @@ using MPLogDrawer;
 using SymeRex.ViewModel;
 using SymeRex.Converters;
 using System.Windows;
-using MPModel.MPDataModel;
-using MPModel.Design;
 using LodAlg;
 using LodAlg.LodEnum;
 

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using SymeRex.Messages;
-using HandlerLibrary;
 using System.Xml.Serialization;
 using LodAlg.LodEnum;
 
@@ -99,7 +98,7 @@ namespace SymeRex.Model
                 Mouse.OverrideCursor = Cursors.Wait;
                 _visibility = value;
 
-                Messenger.Default.Send<ProtocolVisibilityChangedMessage>(new ProtocolVisibilityChangedMessage(ProtocolVisibilityPropertyName));
+                Messenger.Default.Send<ProtocolVisibilityChangedMessage>(new ProtocolVisibilityChangedMessage(this, ProtocolVisibilityPropertyName));
                 Mouse.OverrideCursor = Cursors.Arrow;
 
                 this.RaisePropertyChanged("Visibility");

@@ -1,4 +1,3 @@
-using HandlerLibrary.Design;
 using System;
 using System.Collections.Generic;
 

@@ -114,7 +114,7 @@ namespace SymeRex.Model
         private void CreateViewerConfigFromResource()
         {
             // Overwrites whatever file _viewerConfig points at with the embedded default XML.
-            File.WriteAllText(_viewerConfig, Resources._defaultConfig);
+            File.WriteAllText(_viewerConfig, Properties.Resources._defaultConfig);
         }
 
         #endregion
@@ -535,7 +535,7 @@ namespace SymeRex.Model
                     serializerPrev = new XmlSerializer(typeof(ViewerDetailGridConfiguration));
                     serializerCurrent = new XmlSerializer(typeof(ViewerDetailGridConfiguration));
 
-                    textReaderCurrent = new StringReader(Resources._defaultConfig);
+                    textReaderCurrent = new StringReader(Properties.Resources._defaultConfig);
                     configCurrent = (ViewerDetailGridConfiguration)serializerCurrent.Deserialize(textReaderCurrent);
                     textReaderCurrent.Close();
 

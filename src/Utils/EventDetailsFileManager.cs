@@ -10,7 +10,6 @@ using DecodeUtils.Events;
 using DecodersHandler;
 using GalaSoft.MvvmLight.Messaging;
 using MPModel.Conversions;
-using MPModel.Exceptions;
 using MPModel.Tools;
 using MPModel.Tools.Wpf;
 using SymeRex.Messages;
@@ -219,9 +218,9 @@ namespace SymeRex.Utils
                 var error = filteredData.GetEventStatusLabel();
 
                 // The status label wins. The error code name is used only when the label is blank
-                // and the status is not Success.
+                // and the status is not NO_ERROR.
                 if (string.IsNullOrWhiteSpace(error) && filteredData is CEvent &&
-                    ((CEvent)filteredData).Status != EErrorCode.Success)
+                    ((CEvent)filteredData).Status != EErrorCode.NO_ERROR)
                     error = ((CEvent)filteredData).Status.GetErrorName();
 
                 eventDetailVM = new EventDetailRowViewModel(_parent)

@@ -6,7 +6,7 @@ using Controls = SymeRex.Controls;
 
 namespace SymeRex.Utils 
 {
-    class TimeFormatter 
+    static class TimeFormatter 
     {
         #region Cte
         /// <summary>
@@ -90,7 +90,7 @@ namespace SymeRex.Utils
         /// Seconds times frequency gives carrier periods; 1,000,000 ns at 13,560,000 Hz is 13,560
         /// /fc.
         /// </summary>
-        public static string NanoToPerFcString(double nanoTime, int frequency)
+        public static string NanoToPerFcString(this double nanoTime, int frequency)
         {
             nanoTime /= S; /// Convert to seconds
             nanoTime *= frequency; /// Count the ticks
@@ -102,7 +102,7 @@ namespace SymeRex.Utils
         /// CLK and ETU add a symbol only, with no scaling, so the value must already be in that
         /// unit.
         /// </summary>
-        public static string NanoToString(double nanoTime, TimeUnit unit)
+        public static string NanoToString(this double nanoTime, TimeUnit unit)
         {
             string symbol;
 
@@ -148,7 +148,7 @@ namespace SymeRex.Utils
         /// Thresholds here are a thousand of the next unit, unlike GetUnit, so 500,000 ns stays in
         /// ns.
         /// </summary>
-        public static string NanoToString(double nanoTime)
+        public static string NanoToString(this double nanoTime)
         {
             /// First check for nano-timing            
             if (nanoTime < 1000 * US)

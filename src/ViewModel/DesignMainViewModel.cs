@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.Command;
-using MPCLogNET.Model;
 using SymeRex.Model;
 using static SymeRex.Model.ProtocolConfiguration;
 

@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using DecodeUtils;
 using GalaSoft.MvvmLight;
-using SymeRex.MVVM;
-using SymeRex.SharedObject;
 
 namespace SymeRex.ViewModel
 {

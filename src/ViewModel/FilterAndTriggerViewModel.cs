@@ -41,7 +41,7 @@ namespace SymeRex.ViewModel
             ResetfilterConfigurationCommand = new RelayCommand(ResetFilterConfig);
             SelectProtocolCommand = new RelayCommand<ProtocolFilter>(SelectProtocolAction);
 
-            SelectConditionTrigger = ETriggerCondition.Error.Name();
+            SelectConditionTrigger = ETriggerCondition.ERROR.Name();
             _checkUnchecked = "UnCheck all frames";
             _maskTrigger = string.Empty;
             _byteTrigger = string.Empty;
@@ -468,8 +468,8 @@ namespace SymeRex.ViewModel
                 FieldTrigger = FieldTrigger,
                 DetectionFramesTrigger = DetectionFramesTrigger,
                 ErrorTrigger = ErrorTrigger,
-                MaskTrigger = MaskTrigger,
                 ByteTrigger = _byteTrigger,
+                MaskTrigger = MaskTrigger,
                 SelectConditionTrigger = _selectConditionTrigger,
                 SelectedProtocol = _selectedProtocol,
                 ProtocolFilterList = new ObservableCollection<ProtocolFilter>(ProtocolFilterList),

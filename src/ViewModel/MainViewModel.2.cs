@@ -7,18 +7,12 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Microsoft.Win32;
-using MPModel;
-using MPModel.DAL;
 using MPModel.Resources;
 using SymeRex.Messages;
 using SymeRex.Model;
-using SymeRex.Model.ISO14443B;
 using SymeRex.Utils;
-using SymeRex.View;
 using SymeRex.ViewModel.TraceViewModels;
 using System.Collections;
-using WPFControls;
-using WPFControls.Collection;
 using Alphaleonis.Win32.Filesystem;
 using FileInfo = Alphaleonis.Win32.Filesystem.FileInfo;
 

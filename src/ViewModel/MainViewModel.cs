@@ -9,13 +9,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using DecoderHid.Messages;
 using DecoderMPLogC.Tools;
-using DecoderMPLogC.ViewModel;
-using DecoderMPLogC.ViewModel.Timelines;
-using DecoderMPLogC.ViewModel.TraceData;
 using DecodersHandler;
-using DecodersHandler.Data;
 using DecodersHandler.Messages;
 using DecodeUtils;
 using DecodeUtils.Events;
@@ -41,7 +36,6 @@ using MPModel.Tools.Wpf;
 using WPFControls;
 using WPFControls.Collection;
 using Ookii.Dialogs.Wpf;
-using DecodersHandler.Collections;
 using MPModel.Tools.Benchmark;
 using AlphaFS = Alphaleonis.Win32.Filesystem;
 using Alphaleonis.Win32.Filesystem;
@@ -488,7 +482,7 @@ namespace SymeRex.ViewModel
             }
             else
             {
-                _filterAndTrigger.Clone() ;
+                old = _filterAndTrigger.Clone() ;
                
             }
 
@@ -519,8 +513,8 @@ namespace SymeRex.ViewModel
                 ModalDialogTools.ShowModal(view);
                 if (!view.Ok)
                 {
-                    // On cancel the field is set to old, which is null here, so any later use of
-                    // the filter starts again from a new one.
+                    // On cancel the filter goes back to the copy taken before the dialog; with no
+                    // filter before, old is null and later uses start again from a new one.
                     _filterAndTrigger = old;
                 }
             }
@@ -648,7 +642,7 @@ namespace SymeRex.ViewModel
 
                 TraceContainterVM.Viewport.Fc = FrequencyCarrier;
 
-                TraceContainterVM.Viewport.CurrentUnit = (IsPerFcActivated) ? TimeUnit.PER_FREQUENCY : TimeUnit.US;
+                TraceContainterVM.Viewport.CurrentUnit = (IsPerFcActivated) ? TimeUnit.PerFc : TimeUnit.US;
 
                 _traceContainterVM.RefreshFilteredTraceList();
                 _traceContainterVM.Viewport.OnViewportChanged();
@@ -1778,19 +1772,15 @@ namespace SymeRex.ViewModel
         public void AddHighLevelEvent(CEventBase eventBase, bool isLast = false)
         {
             // The last event is added with isLast set even when its protocol has no configuration,
-            // so the store is always told that loading has ended; a configured last event is added
-            // twice.
-            if (isLast)
-            {
-                _highLevelEventStore.AddEvent(eventBase, true);
-            }
-
+            // so the store is always told that loading has ended; a configured event is drawn.
             ProtocolConfiguration prot = Configuration.GetConfiguration(eventBase.ProtocolName);
             if (prot == null)
             {
+                if (isLast)
+                    _highLevelEventStore.AddEvent(eventBase, true);
                 return;
             }
-	        _highLevelEventStore.AddEvent(eventBase, isLast);            
+	        _highLevelEventStore.AddEvent(eventBase, false);            
         }
 
         /// <summary>
@@ -1831,13 +1821,12 @@ namespace SymeRex.ViewModel
         /// <param name="flushData"></param>
         public void AddLowLevelEvent(double value, double date, double etuDate, string title, string protocol, byte otherIndication, byte sender, bool isError, bool flushData)
         {
-            if (Configuration == null || Configuration.Count == 0)
+            // As in the overload above, points of protocols that are not configured are dropped.
+            if (Configuration == null || Configuration.Count == 0 || !Configuration.ContainsKey(protocol))
             {
                 return;
             }
             
-            // Unlike the overload above, there is no ContainsKey check here, so an unknown
-            // protocol depends on how the Configuration indexer handles a missing key.
             ProtocolConfiguration prot = Configuration[protocol] ;
 
             if (prot == null)

@@ -16,13 +16,9 @@ using SymeRex.Messages;
 using SymeRex.Model;
 using WPFControls;
 using WPFControls.Collection;
-using MsgPack;
 using Alphaleonis.Win32.Filesystem;
 using FileInfo = Alphaleonis.Win32.Filesystem.FileInfo;
 using SymeRex.ViewModel.TraceViewModels;
-using Xceed.Wpf.AvalonDock;
-using Xceed.Wpf.AvalonDock.Layout;
-using Xceed.Wpf.AvalonDock.Layout.Serialization;
 
 namespace SymeRex.ViewModel
 {
@@ -207,8 +203,8 @@ namespace SymeRex.ViewModel
         }
 
         /// <summary>
-        /// Gives one visibility to every configuration whose IsHighLevel matches. A single
-        /// ProtocolVisibilityChangedMessage is sent after the loop. Configuration must not be null.
+        /// Gives one visibility to every configuration whose IsHighLevel matches. A
+        /// ProtocolVisibilityChangedMessage is sent for each one. Configuration must not be null.
         /// </summary>
         private void SwitchVisibility(bool isVisible, bool isHighLevel)
         {
@@ -216,8 +212,8 @@ namespace SymeRex.ViewModel
             foreach (var configuration in Configuration.Values.Where(configuration => configuration.IsHighLevel == isHighLevel))
             {
                 configuration.SilentlyChangeVisibility(visibility);
+                Messenger.Default.Send(new ProtocolVisibilityChangedMessage(configuration, ProtocolVisibilityChangedMessage.ProtocolVisibilityChanged));
             }
-            Messenger.Default.Send(new ProtocolVisibilityChangedMessage(ProtocolVisibilityChangedMessage.ProtocolVisibilityChanged));
         }
 
         private void Configuration_PropertyChanged(object sender, PropertyChangedEventArgs e)

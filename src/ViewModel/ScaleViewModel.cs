@@ -5,7 +5,6 @@ namespace SymeRex.ViewModel
     using System.Diagnostics.CodeAnalysis;
     using System.Windows;
     using GalaSoft.MvvmLight;
-    using MPModel;
     using Utils;
 
     /// <summary>

@@ -6,7 +6,6 @@ using SymeRex.Business;
 using SymeRex.Controls;
 using SymeRex.Model;
 using SymeRex.Resources;
-using SymeRex.ViewModel.TraceViewModels.ValueNode;
 
 using System.Windows;
 using System.Windows.Threading;
@@ -43,6 +42,15 @@ namespace SymeRex.ViewModel
 
     #region User Methods
 
+    /// <summary>
+    /// Runs before each load: MainViewModel's reset path gives it fresh stores, viewport and panes
+    /// on the UI thread, and returns only when done, so no decoded event reaches the old ones.
+    /// </summary>
+    public void ClearSeries()
+    {
+      CrossThreadUtility.InvokeAction( () => _mainViewModel.Cleanup() );
+    }
+
     public void InitGrid( string fileName )
     {
       ChangeFileName( fileName );
@@ -50,7 +58,7 @@ namespace SymeRex.ViewModel
 
     public void UpdateDateUnit( bool o )
     {
-      _mainViewModel.ChangeTimeUnit( o ? Timeunit.s : Timeunit.MPClock );
+      _mainViewModel.ChangeTimeUnit( o ? Timeunit.Ns : Timeunit.Clk );
     }
 
     public void ChangeFileName( string filename )

@@ -3,12 +3,10 @@ using GalaSoft.MvvmLight.Ioc;
 
 using CommonServiceLocator;
 
-using MPModel.TlvTree;
-
 using SymeRex.Business;
 using SymeRex.Controller;
-using SymeRex.View;
-using SymeRex.ViewModel.Dialog;
+
+using WPFControls;
 
 
 namespace SymeRex.ViewModel
@@ -31,8 +29,11 @@ namespace SymeRex.ViewModel
             // below.
             ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
 
-            SimpleIoc.Default.Register<CViewerModel>();
+            // The plug-in's own model, so what the controller sets is what the plug-in reads.
+            SimpleIoc.Default.Register(() => plugin.Model);
 
+            // MainViewModel's only constructor wants a message box provider.
+            SimpleIoc.Default.Register<IMessageBoxProvider, ClassicMessageBoxProvider>();
             SimpleIoc.Default.Register<MainViewModel>();
             SimpleIoc.Default.Register<ViewerViewModel>();
 

@@ -286,17 +286,13 @@ namespace SymeRex.ViewModel
         /// <returns></returns>
         public static ValueChangeStruct GetFrequence(double date)
         {
-            if (ViewportData.FreqChanges == null) return new ValueChangeStruct(0, 0);
+            if (ViewportData.FreqChanges == null || ViewportData.FreqChanges.Count == 0) return new ValueChangeStruct(0, 0);
             var index = ViewportData.FreqChanges.BinarySearch(new ValueChangeStruct(date, 0), new ValueChangeStruct(0, 0));
             if (index < 0)
             {
-                // Unlike GetEtuValue, a miss takes the next entry after date, and dates past the
-                // last entry take the last one. An empty list throws here.
-                index = ~index;
-            }
-            if (index >= FreqChanges.Count)
-            {
-                return ViewportData.FreqChanges[ViewportData.FreqChanges.Count - 1];
+                // A miss takes the change in force at date, the last one before it; dates before
+                // the first change take the first one.
+                index = Math.Max(~index - 1, 0);
             }
             return ViewportData.FreqChanges[index];
         }
@@ -466,16 +462,14 @@ namespace SymeRex.ViewModel
         private void WidthChanged(WindowSizeChangedMessage msg)
         {
             Size size = msg.Content;
-            // The width is stored before the difference below is taken.
+            // The difference is taken against the old width, so the visible span grows or shrinks
+            // with the band and the scale is kept; a first width (old width 0) only sets the scale.
+            var widthDiff = msg.Content.Width - _windowWidth;
+            var viewportRelativeDuration = ToViewportRelativeDuration(widthDiff);
             _windowWidth = size.Width;
 
             // If the initial AcvtualWidth is zero (as in a mocked designer environment), fallback to zero
             if (Math.Abs(_windowWidth) < Double.Epsilon) return;
-
-            // _windowWidth already holds the new width here, so widthDiff is always zero and
-            // Duration is unchanged.
-            var widthDiff = msg.Content.Width - _windowWidth;
-            var viewportRelativeDuration = ToViewportRelativeDuration(widthDiff);
 
             Duration += viewportRelativeDuration;
         }

@@ -428,14 +428,16 @@ namespace SymeRex.Business.Statistiques
         /// only the events that lie wholly inside [startDate, endDate]. An event that starts before
         /// the window or ends after it is left out, even if it partly overlaps. The per-event rows
         /// and ProtocolErrors are not changed, so the filter can be applied again with a different
-        /// window. Nothing happens until at least one event has been processed.
+        /// window. The filtered rows are returned; StatisticRowViewModels keeps the whole-trace rows,
+        /// which later blocks go on filling. With no event processed yet, the whole rows are returned.
         /// </summary>
-        public void FilterEventDate(double startDate, double endDate)
+        public ObservableCollectionExtended<StatisticRowViewModel> FilterEventDate(double startDate, double endDate)
         {
+            var wholeRows = _statisticRowViewModels;
             if (_eventStatisticRowViewModels != null)
             {
-                // This assigns a new collection instead of clearing the old one, so anything still
-                // holding the previous StatisticRowViewModels reference keeps the old rows.
+                // The filtered rows are built in a new collection, and the whole rows are put back
+                // below once they are computed.
                 _statisticRowViewModels = new ObservableCollectionExtended<StatisticRowViewModel>();
                 foreach (var eventStatisticRowViewModel in _eventStatisticRowViewModels)
                 {
@@ -510,6 +512,9 @@ namespace SymeRex.Business.Statistiques
                 }
                 CalculStatistic();
             }
+            var filteredRows = _statisticRowViewModels;
+            _statisticRowViewModels = wholeRows;
+            return filteredRows;
         }
 
         /// <summary>

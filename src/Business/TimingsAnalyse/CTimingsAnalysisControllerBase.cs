@@ -1,6 +1,5 @@
 namespace SymeRex.Business.TimingsAnalyse
 {
-    using DecodeUtils.MiscellaneousDocument;
     using System.Data;
     using System.IO;
 

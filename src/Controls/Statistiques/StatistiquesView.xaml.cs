@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;
 using SymeRex.ViewModel;
-using WPFControls;
 
 namespace SymeRex.Controls.Statistiques
 {

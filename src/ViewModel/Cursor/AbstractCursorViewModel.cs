@@ -77,12 +77,12 @@ namespace SymeRex.ViewModel.Cursor
             
             Messenger.Default.Register<CursorUnitChangedMessage>(this, OnCursorUnitChanged);
 
-            _isPerFc = MPModel.Resources.CPersistentContext.IsPerFrequency;
-            _isEtuActivated = MPModel.Resources.CPersistentContext.IsEtuTest;
+            // Each flag is persisted for its own kind of trace, so, as the main view model does,
+            // ETU counts only on a contact trace and PerFc only on another one: never both.
+            _isPerFc = MPModel.Resources.CPersistentContext.IsPerFrequency && !MPModel.Resources.CPersistentContext.IsContactTrace;
+            _isEtuActivated = MPModel.Resources.CPersistentContext.IsEtuTest && MPModel.Resources.CPersistentContext.IsContactTrace;
             _fc = frequencyCarrier;
                     _traceUnit = _traceUnitBase;
-                    // Order matters: PerFc is checked after Etu, so when both options are on, the
-                    // unit ends as PerFc.
                     if (_isEtuActivated)
                         {
                     _traceUnit = Timeunit.Etu;
@@ -106,7 +106,7 @@ namespace SymeRex.ViewModel.Cursor
                 ShownValueChanged(this, null);
                 }
                 
-            // Same order as in the constructor: PerFc wins over Etu when both flags are set.
+            // As in the constructor; the main view model never sends both flags on.
             _traceUnit = _traceUnitBase;
             if (_isEtuActivated)
                 {
@@ -216,8 +216,6 @@ namespace SymeRex.ViewModel.Cursor
             {
             get
                 {
-                // The ETU display takes priority over the PerFc display when both flags are set,
-                // even though _traceUnit is then PerFc.
                 if (_isEtuActivated)
                     {
                     return

@@ -94,22 +94,16 @@ namespace SymeRex.ViewModel.Statistiques
             ReaderSenderName = _analyzer.ReaderSender;
         }
 
-        private ObservableCollectionExtended<StatisticRowViewModel> _eventStatisticNoFilterRowViewModels;
         public void FilterEventStatDate(double startDate, double endDate)
         {
-            // Saves the unfiltered rows so RemoveFilterEventStatDate can restore them; calling
-            // this twice in a row saves the filtered rows from the first call instead.
-            _eventStatisticNoFilterRowViewModels = EventStatisticRowViewModels;
             // Dates are passed as doubles and their order is not checked here.
-            _analyzer.FilterEventDate(startDate, endDate);
-            EventStatisticRowViewModels = _analyzer.StatisticRowViewModels;
+            EventStatisticRowViewModels = _analyzer.FilterEventDate(startDate, endDate);
         }
 
         public void RemoveFilterEventStatDate()
         {
-            // Before any filter has been applied the saved value is null, so this sets the rows to
-            // null.
-            EventStatisticRowViewModels = _eventStatisticNoFilterRowViewModels;
+            // The analyser keeps the whole-trace rows.
+            EventStatisticRowViewModels = _analyzer.StatisticRowViewModels;
         }
 
         private void UpdateVisibility()

@@ -361,6 +361,7 @@ namespace SymeRex.ViewModel.Statistiques
         {
             // A fresh collection each time; on an early return it stays empty.
             _errors = new SortableObservableCollection<EventError>();
+            RaisePropertyChanged("Errors");
             if (_selectedDecoder == null ||
                 _selectedDecoder.ErrorsRepository == null ||
                 _selectedDecoder.ErrorsRepository.Errors == null)

@@ -21,7 +21,6 @@ using MPModel.Resources;
 using MPModel.Tools.Wpf;
 using SymeRex.Resources;
 using SymeRex.ViewModel.Cursor;
-using SymeRex.ViewModel.Datagrid;
 using Ookii.Dialogs.Wpf;
 using WPFControls.Collection;
 
@@ -181,7 +180,7 @@ namespace SymeRex.ViewModel.Statistiques
         /// <summary>
         /// A change is accepted only while at least one decoder exists, and only to -1 or to the
         /// index of a visible decoder. Any other value is silently ignored and raises no
-        /// notification. An index past the end throws.
+        /// notification. An index past the end throws. SelectedDecoder follows the accepted index.
         /// </summary>
         public int SelectedIndexDecoder
         {
@@ -196,6 +195,7 @@ namespace SymeRex.ViewModel.Statistiques
                         || value != -1 && _decoders[value].DecoderVisibility)
                     {
                         _selectedIndexDecoder = value;
+                        SelectedDecoder = value == -1 ? null : _decoders[value];
                         RaisePropertyChanged(nameof(SelectedIndexDecoder));
                     }
                 }
@@ -316,20 +316,18 @@ namespace SymeRex.ViewModel.Statistiques
                 return;
             }
 
-            // The writer chosen here checks CSV first, while the extension above checks Excel
-            // first. The extension and the writer can therefore differ when more than one flag is
-            // set.
-            if (CPersistentContext.ExportViewerCsvActivate)
-            {
-                GenerateCsvData(dialog.FileName);
-            }
-            else if (CPersistentContext.ExportViewerExcelActivate)
+            // The writer is chosen in the same order as the extension above.
+            if (CPersistentContext.ExportViewerExcelActivate)
             {
                 GenerateExcelData(dialog.FileName);
             }
             else if (CPersistentContext.ExportViewerXmlActivate)
             {
                 GenerateXmlData(dialog.FileName);
+            }
+            else
+            {
+                GenerateCsvData(dialog.FileName);
             }
         }
 
@@ -996,6 +994,7 @@ namespace SymeRex.ViewModel.Statistiques
                         //We hide the selected decoder. We have to select another one
                         if (this.SelectedIndexDecoder == i)
                         {
+                            this.SelectedIndexDecoder = -1;
                             this.SelectDecoder();
                             break;
                         }

@@ -2,7 +2,6 @@ using DecodeUtils;
 using DecodeUtils.Events;
 using DecodersHandler;
 using GalaSoft.MvvmLight;
-using SymeRex.MVVM;
 using SymeRex.ViewModel;
 using System.Collections.Generic;
 using System.Linq;

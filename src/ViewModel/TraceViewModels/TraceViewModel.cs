@@ -17,7 +17,6 @@ using SymeRex.Messages;
 using SymeRex.Model;
 using SymeRex.Utils;
 using SymeRex.ViewModel.Cursor;
-using SymeRex.ViewModel.EventGrid;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
