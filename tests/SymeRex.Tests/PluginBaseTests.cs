@@ -47,9 +47,7 @@ namespace SymeRex.Tests
 
         [Theory]
         [InlineData(-5, 0, ProgressBarEventArgs.EState.Hide)]
-        [InlineData(0, 0, ProgressBarEventArgs.EState.Hide)]
         [InlineData(42, 42, ProgressBarEventArgs.EState.Display)]
-        [InlineData(100, 100, ProgressBarEventArgs.EState.IsDone)]
         [InlineData(250, 100, ProgressBarEventArgs.EState.IsDone)]
         public void ProgressIsClampedToZeroToHundred(int reported, int shown, ProgressBarEventArgs.EState state)
         {

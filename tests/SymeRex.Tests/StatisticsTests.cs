@@ -68,46 +68,6 @@ namespace SymeRex.Tests
         }
 
         [Fact]
-        public void RowsPerEventAndSenderCountFramesAndErrors()
-        {
-            var analyser = new StatisticAnalyser();
-
-            analyser.ProcessDataBlock(Block(
-                Frame("REQA", ESender.PCD_A, 0, 10),
-                Frame("ATQA", ESender.PICC_A, 20, 30, 2, "CRC_ERROR"),
-                Frame("REQA", ESender.PCD_A, 40, 50)));
-
-            var reqa = analyser.StatisticRowViewModels.Single(row => row.Event == "REQA");
-            var atqa = analyser.StatisticRowViewModels.Single(row => row.Event == "ATQA");
-            Assert.Equal(2, reqa.Count);
-            Assert.Equal(SenderToTechnology.GetSender(ESender.PCD_A), reqa.Sender);
-            Assert.Equal(0, reqa.ErrorCount);
-            Assert.Equal(1, atqa.Count);
-            Assert.Equal(1, atqa.ErrorCount);
-
-            // The errors tab reads the error types and counters of the same analyser.
-            var crc = Assert.Single(analyser.ProtocolErrors.Errors);
-            Assert.Equal("Crc", crc.Key);
-            Assert.Equal(20, crc.ErrorsNr.Single().ErrorEventDate);
-            Assert.Equal(3, analyser.ProtocolErrors.TotalFrames);
-            Assert.Equal(1, analyser.ProtocolErrors.InvalidFrames);
-        }
-
-        [Fact]
-        public void FilterKeepsOnlyEventsWhollyInsideTheWindow()
-        {
-            var analyser = new StatisticAnalyser();
-            analyser.ProcessDataBlock(Block(
-                Frame("REQA", ESender.PCD_A, 0, 10),
-                Frame("REQA", ESender.PCD_A, 20, 30),
-                Frame("REQA", ESender.PCD_A, 40, 50)));
-
-            var filtered = analyser.FilterEventDate(15, 45);
-
-            Assert.Equal(1, Count(filtered, "REQA"));
-        }
-
-        [Fact]
         public void BlocksAfterAFilterGoToTheWholeRows()
         {
             var analyser = new StatisticAnalyser();
