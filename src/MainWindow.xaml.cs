@@ -59,6 +59,8 @@ namespace SymeRex
         {
             _plugin.SaveLayout();
             _plugin.OnExit();
+            // The host keeps its settings (recent files, folders, units) for the next start.
+            CPersistentContext.Save();
         }
 
         private void ResetLayout_Click(object sender, RoutedEventArgs e)
