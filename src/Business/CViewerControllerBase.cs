@@ -727,7 +727,7 @@ namespace SymeRex.Business
 
             // Only the first 6 bytes are read to test for the "MPCSII" header. A shorter file
             // leaves the rest of the buffer zeroed, so the test fails.
-            using (var file0 = File.Open(list[0], FileMode.Open))
+            using (var file0 = File.Open(list[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var data = new byte[6];
                 // Read from the file.
@@ -739,7 +739,7 @@ namespace SymeRex.Business
                 }
             }
 
-            using (var file1 = File.Open(list[1], FileMode.Open))
+            using (var file1 = File.Open(list[1], FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var data = new byte[6];
                 // Read from the file.

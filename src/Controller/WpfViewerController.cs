@@ -116,7 +116,9 @@ namespace SymeRex.Controller
             if (!ViewerDisplayLL)
                 return;
 
-            DisplayLowLevelPartial(true, ceventblock);
+            // Not the last pass: the clock is drawn to the end of the viewport only once, by
+            // DisplayLowLevel, or each block would push the viewport's end 5% further.
+            DisplayLowLevelPartial(false, ceventblock);
         }
 
         private void DisplayLowLevelPartial(bool last,  CEventBlock ceventblock = null)

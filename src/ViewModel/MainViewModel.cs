@@ -796,8 +796,9 @@ namespace SymeRex.ViewModel
                 SaveEnabled = false;
                 SuperImposeEnable = false;
                 SaveBetweenCursorsEnabled = false;
-                // The current trace is listed first and the added file second.
-                string[] filenames = new[] { _filename, openFileDialog.FileName };
+                // The current trace is listed first and the added file second. The shown name has
+                // its "&" doubled by the loader; the path has them single.
+                string[] filenames = new[] { _filename.Replace("&&", "&"), openFileDialog.FileName };
                 
                 Messenger.Default.Send(new SuperimposeMessage(openFileDialog.FileName.Replace(".mpspy", string.Empty)){Files=filenames});
                 AlphaFS.DirectoryInfo info = (new FileInfo(openFileDialog.FileName)).Directory;
@@ -819,10 +820,7 @@ namespace SymeRex.ViewModel
                 // whether the state changed.
                 bool etuActivatedIsUpdated = _isEtuActivated;
                 _isEtuActivated = value;
-                if (value)
-                {
-                    Timeunit = Timeunit.Etu;
-                }
+                Timeunit = value ? Timeunit.Etu : TimeUnitTraceBase;
                 Messenger.Default.Send(new EtuChangedMessage(etuActivatedIsUpdated, value, "IsEtuActivated"));
                     
                 RaisePropertyChanged("IsEtuActivated");
@@ -844,10 +842,7 @@ namespace SymeRex.ViewModel
             set
             {
                 _isPerFcActivated = value;
-                if (value)
-                {
-                    Timeunit = Timeunit.PerFc;
-                }
+                Timeunit = value ? Timeunit.PerFc : TimeUnitTraceBase;
                 RaisePropertyChanged("IsPerFcActivated");
             }
         }
@@ -1874,6 +1869,7 @@ namespace SymeRex.ViewModel
         private void OnCursorsRemoved(CursorCoupleViewModel cursorCoupleViewModel)
         {
             CursorsData.Remove(cursorCoupleViewModel);
+            cursorCoupleViewModel.Cleanup();
 
             if (CursorsData.Count <= 0)
             {

@@ -44,12 +44,13 @@ static int BitIndex(unsigned int mask)
     return -1;
 }
 
-/* One ERROR row, with the limits when there are some. */
+/* One ERROR row; the limits are left empty when there are none (the caller reads both columns). */
 static void Report(unsigned int fam, unsigned int meas, double value, long long date, int limits, double awaited, double secAwait)
 {
     fprintf(report, "  <ERROR>\n    <FAMILY>%u</FAMILY>\n    <MEASURE>%u</MEASURE>\n    <VALUE>%.15g</VALUE>\n    <DATE>%lld</DATE>\n",
             fam, meas, value, date);
     if (limits) fprintf(report, "    <AWAITED>%.15g</AWAITED>\n    <SECAWAIT>%.15g</SECAWAIT>\n", awaited, secAwait);
+    else fprintf(report, "    <AWAITED></AWAITED>\n    <SECAWAIT></SECAWAIT>\n");
     fprintf(report, "  </ERROR>\n");
 }
 

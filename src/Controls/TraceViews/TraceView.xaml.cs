@@ -30,7 +30,9 @@ namespace SymeRex.Controls.TraceViews
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
-            SizeChanged += (s, e) => SetCursorsHeight();
+            // The band's new width reaches the viewport after this layout pass: the lane is drawn
+            // again then (a minimap lane gets no other call on a resize).
+            SizeChanged += (s, e) => { SetCursorsHeight(); Dispatcher.BeginInvoke(new Action(InvalidateVisual)); };
         }
 
         private static Pen CreatePen(Brush brush, double thickness)

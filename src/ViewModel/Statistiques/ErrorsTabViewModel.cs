@@ -234,18 +234,16 @@ namespace SymeRex.ViewModel.Statistiques
                 }
                 else
                 {
-                    // Rebuilt from every type and sender of the selected decoder, without the
-                    // current sender and type filters. New type keys are appended. The field is
-                    // set directly, so "Errors" is raised at the end.
-                    _errors = new SortableObservableCollection<EventError>();
+                    // New type keys are appended, then the errors are rebuilt under the current
+                    // sender and type filters.
                     foreach (var error in _selectedDecoder.ErrorsRepository.Errors)
                     {
                         if (!ErrorTypesList.Contains(error.Key))
                         {
                             ErrorTypesList.Add(error.Key);
                         }
-                        InsertSortError(error.ErrorsNr.ToList());
                     }
+                    RefreshError();
                 }
             }
             DispatcherHelper.RunAsync(() =>
@@ -331,7 +329,7 @@ namespace SymeRex.ViewModel.Statistiques
             var value = count/(double) ErrorCount;
             // 3 of 12 errors → value 0.25, title "3 (25%)"; the share is rounded to a whole
             // percent.
-            var title = string.Format("{0} ({1:####}%)", count, value*100);
+            var title = string.Format("{0} ({1:0}%)", count, value*100);
             var indexMod20 = index%20;
             yield return new PieData(legend, value, title, _colors[indexMod20]);
         }
