@@ -18,14 +18,27 @@ namespace SymeRex.Controls
         {
             InitializeComponent();
             DetailGridColumns = new DetailGridColumnsViewModel();
+            ColumnsView.DataContext = DetailGridColumns;
             Messenger.Default.Register<GridResetMessage>(this, OnGridReset);
         }
 
         public DetailGridColumnsViewModel DetailGridColumns { get; private set; }
 
+        /// <summary>
+        /// The column chooser shows these columns, and a column shown or hidden there is applied
+        /// at once.
+        /// </summary>
         public void UpdateDetailGridColumns(DetailGridColumnsViewModel columns)
         {
+            DetailGridColumns.Model.VisibilityChanged -= Columns_VisibilityChanged;
             DetailGridColumns = columns;
+            ColumnsView.DataContext = columns;
+            columns.Model.VisibilityChanged += Columns_VisibilityChanged;
+            ApplyColumns();
+        }
+
+        private void Columns_VisibilityChanged(object sender, System.EventArgs e)
+        {
             ApplyColumns();
         }
 
