@@ -17,6 +17,7 @@ using Xunit;
 
 namespace SymeRex.Tests
 {
+    [Collection("Decoders manager")]
     public class DetailGridTests
     {
         /// <summary>
