@@ -450,13 +450,12 @@ namespace SymeRex.ViewModel
         #region clone
 
         /// <summary>
-        /// Shallow copy. The trigger collections are shared with the clone. ProtocolFilterList is a
-        /// new collection that holds the same ProtocolFilter objects, so toggling a frame in one
-        /// copy also toggles it in the other. The check-all flag is not copied.
+        /// Copy with its own protocol filters, frame entries and trigger lists, so the edits made
+        /// to one copy leave the other as it was. The check-all flag is not copied.
         /// </summary>
         public FilterAndTriggerViewModel Clone()
         {
-            return new FilterAndTriggerViewModel
+            var copy = new FilterAndTriggerViewModel
             {
                 CheckUnchecked = _checkUnchecked,
                 ActivateAfterFrame = _activateAfterFrame,
@@ -465,16 +464,28 @@ namespace SymeRex.ViewModel
                 ActivateTrigger = _activateTrigger,
                 NbAfterFrame = NbAfterFrame,
                 NbBeforeFrame = NbBeforeFrame,
-                FieldTrigger = FieldTrigger,
-                DetectionFramesTrigger = DetectionFramesTrigger,
-                ErrorTrigger = ErrorTrigger,
+                FieldTrigger = CopyFrames(FieldTrigger),
+                DetectionFramesTrigger = CopyFrames(DetectionFramesTrigger),
+                ErrorTrigger = CopyFrames(ErrorTrigger),
                 ByteTrigger = _byteTrigger,
                 MaskTrigger = MaskTrigger,
                 SelectConditionTrigger = _selectConditionTrigger,
-                SelectedProtocol = _selectedProtocol,
-                ProtocolFilterList = new ObservableCollection<ProtocolFilter>(ProtocolFilterList),
+                ProtocolFilterList = new ObservableCollection<ProtocolFilter>(ProtocolFilterList.Select(p => new ProtocolFilter
+                {
+                    Name = p.Name,
+                    IsSelected = p.IsSelected,
+                    ReaderFilterFrames = CopyFrames(p.ReaderFilterFrames),
+                    CardFilterFrames = CopyFrames(p.CardFilterFrames)
+                })),
                 FilenameTrace = FilenameTrace
             };
+            copy.SelectedProtocol = _selectedProtocol == null ? null : copy.ProtocolFilterList.FirstOrDefault(p => p.Name == _selectedProtocol.Name);
+            return copy;
+        }
+
+        private static ObservableCollection<FilterTriggerDictionary> CopyFrames(IEnumerable<FilterTriggerDictionary> frames)
+        {
+            return frames == null ? null : new ObservableCollection<FilterTriggerDictionary>(frames.Select(f => new FilterTriggerDictionary { Key = f.Key, Value = f.Value }));
         }
         #endregion clone
     }

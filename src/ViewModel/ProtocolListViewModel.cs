@@ -281,7 +281,7 @@ namespace SymeRex.ViewModel
         /// </summary>
         private void SaveConfig()
         {
-            var currentDirectory = CPersistentContext.ViewerConfigDirectory;
+            var currentDirectory = CPersistentContext.ConfigDirectory;
             var dlg = new VistaSaveFileDialog
             {
                 AddExtension = true,
@@ -311,7 +311,7 @@ namespace SymeRex.ViewModel
         /// </summary>
         private void LoadConfig()
         {
-            var currentDirectory = CPersistentContext.ViewerConfigDirectory;
+            var currentDirectory = CPersistentContext.ConfigDirectory;
             var dlg = new VistaOpenFileDialog
             {
                 DefaultExt = "xml",
@@ -327,7 +327,7 @@ namespace SymeRex.ViewModel
             
             try
             {
-                CPersistentContext.ViewerConfigDirectory = new FileInfo(dlg.FileName).Directory.FullName;
+                CPersistentContext.ConfigDirectory = new FileInfo(dlg.FileName).Directory.FullName;
                 Mouse.OverrideCursor = Cursors.Wait;
                 Configuration.Load(dlg.FileName);
 

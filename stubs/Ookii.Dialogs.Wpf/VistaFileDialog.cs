@@ -13,6 +13,8 @@ namespace Ookii.Dialogs.Wpf
             Filter = string.Empty;
             DefaultExt = string.Empty;
             FilterIndex = 1;
+            // As the Microsoft.Win32 dialogs: a name typed without an extension gets DefaultExt.
+            AddExtension = true;
         }
 
         public string InitialDirectory { get; set; }

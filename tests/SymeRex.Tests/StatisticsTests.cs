@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using DecodeUtils;
@@ -164,17 +165,24 @@ namespace SymeRex.Tests
         }
 
         [Fact]
-        public void FilterCopyKeepsTheMaskAsSet()
+        public void FilterCopyKeepsWhatWasSetBeforeTheDialogEdits()
         {
-            // The copy the dialog falls back to on cancel must hold the mask the user set.
+            // The copy the dialog falls back to on cancel must hold the mask the user set, and the
+            // frames and triggers as they were, whatever the dialog then edits.
             var filter = new FilterAndTriggerViewModel { ByteTrigger = "1234", ActivateTrigger = true };
             filter.MaskTrigger = "0F";
+            filter.AddListOfReaderFrameInFilter(Decoder, new List<string> { "REQA" });
+            filter.ErrorTrigger = new ObservableCollection<FilterTriggerDictionary> { new FilterTriggerDictionary { Key = "CRC", Value = false } };
 
             var copy = filter.Clone();
+            filter.ProtocolFilterList[0].ReaderFilterFrames[0].Value = false;
+            filter.ErrorTrigger[0].Value = true;
 
             Assert.Equal("1234", copy.ByteTrigger);
             Assert.Equal("0F", copy.MaskTrigger);
             Assert.True(copy.ActivateTrigger);
+            Assert.True(copy.ProtocolFilterList[0].ReaderFilterFrames[0].Value);
+            Assert.False(copy.ErrorTrigger[0].Value);
         }
     }
 }

@@ -193,8 +193,8 @@ namespace SymeRex.ViewModel.Cursor
                 etu = DefaultEtu;
             }
             // For a Clk trace the date is divided by the ETU alone, e.g. 744 / 372 = 2. For other
-            // units it is divided by etu / frequency, e.g. 744 / (372 / 2) = 4. It returns 0 when
-            // the frequency is 0 on a non-Clk trace.
+            // units the date in ns is taken in us and divided by etu / frequency (MHz), e.g.
+            // 744000 / 1000 / (372 / 2) = 4. It returns 0 when the frequency is 0 on a non-Clk trace.
             return
                 ((etu == 0)
                 // Division par 0 impossible
@@ -204,7 +204,7 @@ namespace SymeRex.ViewModel.Cursor
                     ? 0
                     : ((_traceUnitBase == Timeunit.Clk)
                     ? Date / etu
-                    : Date / (etu / frequency));
+                    : (Date / 1000) / (etu / frequency));
             }
 
         #endregion

@@ -1,5 +1,6 @@
-// Stand-in for DecodeUtils.Enums.CSenderLabel of the outside DecodeUtils library: readable sender
-// names and the side (0 reader, 1 card) a sender talks from.
+// Stand-in for DecodeUtils.Enums.CSenderLabel of the outside DecodeUtils library: sender names
+// (the ESender member name, e.g. "PCD_A", as the statistics name a sender) and the side (0 reader,
+// 1 card) a sender talks from.
 namespace DecodeUtils.Enums
 {
     public static class CSenderLabel
@@ -8,12 +9,6 @@ namespace DecodeUtils.Enums
         {
             switch (sender)
             {
-                case ESender.PCD_A: return "PCD A";
-                case ESender.PICC_A: return "PICC A";
-                case ESender.PCD_B: return "PCD B";
-                case ESender.PICC_B: return "PICC B";
-                case ESender.LISTENER: return "Listener";
-                case ESender.POLLER: return "Poller";
                 case ESender.NFC_IP_1_PASSIVE: return "NFC-IP-1 Passive";
                 case ESender.NFC_IP_1_ACTIVE: return "NFC-IP-1 Active";
                 case ESender.INVALIDDIR: return "Invalid";
