@@ -34,17 +34,17 @@ namespace SymeRex.Tests
         /// answered after a waiting-time extension; the EMV lines give the APDUs the blocks carry.
         /// </summary>
         private const string PaymentTrace = "MPCLSS\n"
-                                            + "F;1000;2000;PCD_A;ISO14443-3 A;26\n"
-                                            + "F;3000;4000;PICC_A;ISO14443-3 A;0400\n"
-                                            + "F;10000;20000;PCD_A;ISO14443-4;0200A4040000\n"
+                                            + "F;1000;2000;PCD_A;14443;26\n"
+                                            + "F;3000;4000;PICC_A;14443;0400\n"
+                                            + "F;10000;20000;PCD_A;14443;0200A4040000\n"
                                             + "F;10000;20000;PCD_A;EMVCo;00A4040000\n"
-                                            + "F;25000;40000;PICC_A;ISO14443-4;026F009000\n"
+                                            + "F;25000;40000;PICC_A;14443;026F009000\n"
                                             + "F;25000;40000;PICC_A;EMVCo;6F009000\n"
-                                            + "F;50000;60000;PCD_A;ISO14443-4;0380AE800000\n"
+                                            + "F;50000;60000;PCD_A;14443;0380AE800000\n"
                                             + "F;50000;60000;PCD_A;EMVCo;80AE800000\n"
-                                            + "F;70000;72000;PICC_A;ISO14443-4;F201\n"
-                                            + "F;80000;82000;PCD_A;ISO14443-4;F201\n"
-                                            + "F;90000;100000;PICC_A;ISO14443-4;03779000\n"
+                                            + "F;70000;72000;PICC_A;14443;F201\n"
+                                            + "F;80000;82000;PCD_A;14443;F201\n"
+                                            + "F;90000;100000;PICC_A;14443;03779000\n"
                                             + "F;90000;100000;PICC_A;EMVCo;779000\n";
 
         /// <summary>Decodes a plain trace as the viewer does, with the EMVCo interpreters.</summary>
@@ -56,7 +56,7 @@ namespace SymeRex.Tests
             {
                 var config = Path.Combine(folder, "configEMVCo.MPIcf");
                 File.WriteAllText(config, "<Interpreters entry=\"MPLog\">"
-                                          + "<Decoder name=\"ISO14443-3 A\" /><Decoder name=\"ISO14443-4\" /><Decoder name=\"EMVCo\" />"
+                                          + "<Decoder name=\"14443\" /><Decoder name=\"EMVCo\" />"
                                           + "</Interpreters>");
                 var path = Path.Combine(folder, "payment.mplog");
                 File.WriteAllText(path, trace);

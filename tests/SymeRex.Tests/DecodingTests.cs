@@ -15,14 +15,14 @@ namespace SymeRex.Tests
     /// <summary>
     /// The plain trace TestData/decoding_14443a.mplog (an ISO 14443-3 A anticollision and ISO
     /// 14443-4 blocks, reader and card frames, one CRC error) decoded through the decoders manager
-    /// with the interpreters of TestData/decoding_14443a.MPIcf. Each decoder's blocks go to its own
-    /// StatisticAnalyser, as the statistics view does; the expected figures are read off the trace.
+    /// with the interpreters of TestData/decoding_14443a.MPIcf, where one decoder, "14443", takes
+    /// both layers. Each decoder's blocks go to its own StatisticAnalyser, as the statistics view
+    /// does; the expected figures are read off the trace.
     /// </summary>
     [Collection("Decoders manager")]
     public class DecodingTests
     {
-        private const string Anticollision = "ISO14443-3 A";
-        private const string Blocks = "ISO14443-4 A";
+        private const string Decoder = "14443";
 
         private static readonly string TestData = Path.Combine(AppContext.BaseDirectory, "TestData");
 
@@ -65,43 +65,43 @@ namespace SymeRex.Tests
         {
             var analysers = Decode();
 
-            var anticollision = analysers[Anticollision];
-            Assert.Equal(new[] { "REQA", "ATQA", "ANTICOLLISION CL1", "UID CL1", "SELECT CL1", "SAK" }, Events(anticollision));
+            var analyser = analysers[Decoder];
+            Assert.Equal(new[] { "REQA", "ATQA", "ANTICOLLISION CL1", "UID CL1", "SELECT CL1", "SAK", "I-Block", "I-Block" }, Events(analyser));
 
-            var reqa = Row(anticollision, "REQA", ESender.PCD_A);
+            var reqa = Row(analyser, "REQA", ESender.PCD_A);
             Assert.Equal(2, reqa.Count);
             Assert.Empty(reqa.FDTList);
             // The first frame after the field came back carries the 300000 ns the field was off.
             Assert.Equal(300000, reqa.tFSOFFAverage);
 
             // FDT: from the end of the previous frame, sent by the other side, to the start of the frame.
-            Assert.Equal(new[] { 90000d }, Row(anticollision, "ATQA", ESender.PICC_A).FDTList);
-            Assert.Equal(new[] { 630000d }, Row(anticollision, "ANTICOLLISION CL1", ESender.PCD_A).FDTList);
-            Assert.Equal(new[] { 90000d }, Row(anticollision, "UID CL1", ESender.PICC_A).FDTList);
-            Assert.Equal(new[] { 620000d }, Row(anticollision, "SELECT CL1", ESender.PCD_A).FDTList);
+            Assert.Equal(new[] { 90000d }, Row(analyser, "ATQA", ESender.PICC_A).FDTList);
+            Assert.Equal(new[] { 630000d }, Row(analyser, "ANTICOLLISION CL1", ESender.PCD_A).FDTList);
+            Assert.Equal(new[] { 90000d }, Row(analyser, "UID CL1", ESender.PICC_A).FDTList);
+            Assert.Equal(new[] { 620000d }, Row(analyser, "SELECT CL1", ESender.PCD_A).FDTList);
 
-            var sak = Row(anticollision, "SAK", ESender.PICC_A);
+            var sak = Row(analyser, "SAK", ESender.PICC_A);
             Assert.Equal(1, sak.Count);
             Assert.Equal(1, sak.ErrorCount);
             Assert.Equal(0, reqa.ErrorCount);
-            var crc = Assert.Single(anticollision.ProtocolErrors.Errors);
+            var crc = Assert.Single(analyser.ProtocolErrors.Errors);
             Assert.Equal("Crc", crc.Key);
             Assert.Equal(5490000, crc.ErrorsNr.Single().ErrorEventDate);
-            Assert.Equal(7, anticollision.ProtocolErrors.TotalFrames);
-            Assert.Equal(1, anticollision.ProtocolErrors.InvalidFrames);
+            Assert.Equal(11, analyser.ProtocolErrors.TotalFrames);
+            Assert.Equal(1, analyser.ProtocolErrors.InvalidFrames);
 
-            var blocks = analysers[Blocks];
-            var cardBlocks = Row(blocks, "I-Block", ESender.PICC_A);
+            var cardBlocks = Row(analyser, "I-Block", ESender.PICC_A);
             Assert.Equal(2, cardBlocks.Count);
             Assert.Equal(100000, cardBlocks.FDTMin);
             Assert.Equal(120000, cardBlocks.FDTMax);
             Assert.Equal(110000, cardBlocks.FDTAverage);
             Assert.Equal(110000, cardBlocks.FDTMedian);
             Assert.Equal(10000, cardBlocks.FDTEcartType);
-            // The reader's first block follows no card frame of its protocol.
-            Assert.Equal(new[] { 800000d }, Row(blocks, "I-Block", ESender.PCD_A).FDTList);
-            Assert.Empty(blocks.ProtocolErrors.Errors);
-            Assert.Equal(4, blocks.ProtocolErrors.TotalFrames);
+            // The reader's first block follows the SAK, a card frame of the same decoder.
+            var readerBlocks = Row(analyser, "I-Block", ESender.PCD_A);
+            Assert.Equal(new[] { 1200000d, 800000d }, readerBlocks.FDTList);
+            Assert.Equal(0, readerBlocks.ErrorCount);
+            Assert.Equal(0, cardBlocks.ErrorCount);
         }
 
         [Fact]
@@ -113,13 +113,13 @@ namespace SymeRex.Tests
                 FrameFilter = new Dictionary<string, bool> { { "REQA", true }, { "ATQA", true }, { "SAK", false } }
             });
 
-            var anticollision = analysers[Anticollision];
-            Assert.Equal(new[] { "REQA", "ATQA" }, Events(anticollision));
-            Assert.Equal(3, anticollision.ProtocolErrors.TotalFrames);
-            Assert.Empty(anticollision.ProtocolErrors.Errors);
+            // The blocks, not selected, are left out with the SAK.
+            var analyser = analysers[Decoder];
+            Assert.Equal(new[] { "REQA", "ATQA" }, Events(analyser));
+            Assert.Equal(3, analyser.ProtocolErrors.TotalFrames);
+            Assert.Empty(analyser.ProtocolErrors.Errors);
             // Timings are still measured on every frame.
-            Assert.Equal(new[] { 90000d }, Row(anticollision, "ATQA", ESender.PICC_A).FDTList);
-            Assert.Empty(Events(analysers[Blocks]));
+            Assert.Equal(new[] { 90000d }, Row(analyser, "ATQA", ESender.PICC_A).FDTList);
         }
 
         [Fact]
@@ -133,8 +133,8 @@ namespace SymeRex.Tests
                 BeforeFrameTrigger = 1
             });
 
-            Assert.Equal(new[] { "SELECT CL1", "SAK" }, Events(analysers[Anticollision]));
-            Assert.Equal(4, analysers[Blocks].ProtocolErrors.TotalFrames);
+            Assert.Equal(new[] { "SELECT CL1", "SAK", "I-Block", "I-Block" }, Events(analysers[Decoder]));
+            Assert.Equal(6, analysers[Decoder].ProtocolErrors.TotalFrames);
         }
 
         [Fact]
@@ -154,8 +154,8 @@ namespace SymeRex.Tests
 
             // The select is the first reader frame with a 04 after its 93 (the anticollision
             // command 93 20 has none); one frame follows it, and the trigger does not fire again.
-            Assert.Equal(new[] { "SELECT CL1", "SAK" }, Events(analysers[Anticollision]));
-            Assert.Empty(Events(analysers[Blocks]));
+            Assert.Equal(new[] { "SELECT CL1", "SAK" }, Events(analysers[Decoder]));
+            Assert.Equal(2, analysers[Decoder].ProtocolErrors.TotalFrames);
         }
     }
 }

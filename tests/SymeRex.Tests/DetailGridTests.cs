@@ -69,8 +69,8 @@ namespace SymeRex.Tests
             var grid = NewGrid();
             var rows = new List<EventDetailRowViewModel>
             {
-                new EventDetailRowViewModel(grid) { Start = 1000, End = 2000, Title = "REQA", Sender = "PCD", Protocol = "ISO14443-3 A" },
-                new EventDetailRowViewModel(grid) { Start = 3000, End = 5000, Title = "ATQA", Sender = "PICC", Protocol = "ISO14443-3 A" }
+                new EventDetailRowViewModel(grid) { Start = 1000, End = 2000, Title = "REQA", Sender = "PCD", Protocol = "14443" },
+                new EventDetailRowViewModel(grid) { Start = 3000, End = 5000, Title = "ATQA", Sender = "PICC", Protocol = "14443" }
             };
             var columns = new DetailGridColumnsModel().ColumnsInfo.Where(c => c.Visibility).OrderBy(c => c.Order).ToList();
 
@@ -78,7 +78,7 @@ namespace SymeRex.Tests
 
             var separator = MPModel.Resources.CPersistentContext.ExportViewerCsvSeparator;
             Assert.Equal(string.Join(separator, columns.Select(c => c.Name)), lines[0]);
-            Assert.StartsWith("1,000 ns" + separator + "REQA" + separator + "PCD" + separator + "ISO14443-3 A", lines[1]);
+            Assert.StartsWith("1,000 ns" + separator + "REQA" + separator + "PCD" + separator + "14443", lines[1]);
             Assert.StartsWith("3,000 ns" + separator + "ATQA" + separator + "PICC", lines[2]);
         }
 
@@ -148,9 +148,9 @@ namespace SymeRex.Tests
         public void BrothersShareTheRowDates()
         {
             var grid = NewGrid();
-            var frame = new EventDetailRowViewModel(grid) { Start = 10, End = 20, Title = "frame", ProtocolName = "ISO14443-3 A" };
-            var block = new EventDetailRowViewModel(grid) { Start = 10, End = 20, Title = "block", ProtocolName = "ISO14443-4" };
-            var other = new EventDetailRowViewModel(grid) { Start = 30, End = 40, Title = "other", ProtocolName = "ISO14443-3 A" };
+            var frame = new EventDetailRowViewModel(grid) { Start = 10, End = 20, Title = "frame", ProtocolName = "14443" };
+            var block = new EventDetailRowViewModel(grid) { Start = 10, End = 20, Title = "block", ProtocolName = "EMVCo" };
+            var other = new EventDetailRowViewModel(grid) { Start = 30, End = 40, Title = "other", ProtocolName = "14443" };
             foreach (var row in new[] { frame, block, other })
                 grid.EnqueueRows(row);
 

@@ -22,7 +22,7 @@ namespace SymeRex.Tests
     [Collection("Decoders manager")]
     public class StatisticsTests
     {
-        private const string Decoder = "ISO14443-3 A";
+        private const string Decoder = "14443";
 
         private static CEventBase Frame(string type, ESender sender, double start, double end, int bytes = 1, string error = null)
         {

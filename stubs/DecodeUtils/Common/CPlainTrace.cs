@@ -9,7 +9,7 @@
 //   Frame:   F;<start ns>;<end ns>;<sender>;<protocol line>;<bytes as hex, no spaces>[;<error>]
 //            sender = an ESender member name (PCD, PICC, PCD_A, PICC_A...); protocol line = the
 //            name of the protocol decoder that takes the frame (e.g. "ISO7816 Char",
-//            "ISO14443-3 A"); error = an EErrorCode member name, omitted for a good frame.
+//            "14443"); error = an EErrorCode member name, omitted for a good frame.
 //   Sample:  L;<series>;<time ns>;<value>[;<title>]
 //            series e.g. "Field", "clock" (title holds the frequency, e.g. "3.57 MHz"),
 //            "etu changes" (title holds the etu value), "Current", "Voltage", "Vr".
@@ -17,8 +17,8 @@
 // Example:
 //   MPCLSS
 //   L;Field;0;1
-//   F;1000;86400;PCD_A;ISO14443-3 A;26
-//   F;172000;361000;PICC_A;ISO14443-3 A;4400
+//   F;1000;86400;PCD_A;14443;26
+//   F;172000;361000;PICC_A;14443;4400
 using System;
 using System.Collections.Generic;
 using System.Globalization;
