@@ -21,7 +21,7 @@ namespace SymeRex
     /// <summary>
     /// Does the host's part: creates the viewer plug-in, shows its view and calls it in the host's
     /// order. It offers what the host or no view offers: the viewer commands, the layout reset, a
-    /// capture from the stand-in coupler and the server-mode commands.
+    /// capture from the stand-in coupler or the stand-in MP007 device and the server-mode commands.
     /// </summary>
     public partial class MainWindow : Window
     {
@@ -44,6 +44,8 @@ namespace SymeRex
 
         private ICoupler _coupler;
 
+        private CPlainTraceMp007Device _mp007Device;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -53,6 +55,7 @@ namespace SymeRex
             DataContext = ViewerViewModelLocator.Instance.Main.MainViewModel;
             PluginHost.Content = _plugin.UserInterface;
             _plugin.ActivatePlugin();
+            Messenger.Default.Register<StreamingCaptureMessage>(this, OnStreamingCaptureMessage);
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
@@ -71,24 +74,41 @@ namespace SymeRex
         #region Capture
 
         /// <summary>
-        /// Connects the stand-in coupler, which streams the trace file named by its environment
-        /// variable (asked for when unset), and starts the capture into a new file of the spy folder.
+        /// The stand-in devices stream the trace file named by their environment variable; it is
+        /// asked for when unset. False when none is chosen.
         /// </summary>
-        private void StartCapture_Click(object sender, RoutedEventArgs e)
+        private static bool SpyTraceChosen()
         {
             if (string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable(CPlainTraceSpyCoupler.SPY_TRACE_VARIABLE)))
             {
                 var dialog = new VistaOpenFileDialog { Title = "Trace the capture device streams" };
                 if (dialog.ShowDialog() != true)
                 {
-                    return;
+                    return false;
                 }
                 Environment.SetEnvironmentVariable(CPlainTraceSpyCoupler.SPY_TRACE_VARIABLE, dialog.FileName);
+            }
+            return true;
+        }
+
+        private static string NewCaptureFile()
+        {
+            return Path.Combine(CPersistentContext.SpyTraceDirectory, DateTime.Now.ToString("yyyyMMddHHmmss") + ".mplog");
+        }
+
+        /// <summary>
+        /// Connects the stand-in coupler and starts the capture into a new file of the spy folder.
+        /// </summary>
+        private void StartCapture_Click(object sender, RoutedEventArgs e)
+        {
+            if (!SpyTraceChosen())
+            {
+                return;
             }
             _coupler = new CPlainTraceSpyCoupler();
             Messenger.Default.Send(new CouplerChangedMessage { Coupler = _coupler });
 
-            var captureFile = Path.Combine(CPersistentContext.SpyTraceDirectory, DateTime.Now.ToString("yyyyMMddHHmmss") + ".mplog");
+            var captureFile = NewCaptureFile();
             Messenger.Default.Send(new StreamingCaptureMessage(EStreamingCaptureState.Start, new AutoResetEvent(false), true)
                                    {
                                        CaptureFile = captureFile,
@@ -97,11 +117,58 @@ namespace SymeRex
         }
 
         /// <summary>
+        /// Starts an MP007 capture as the host does: the viewer gets the device's identity and
+        /// licences (the stand-in device holds none) and sets the synchro event once it is ready for
+        /// the device's data, which the device waits for before it sends.
+        /// </summary>
+        private void StartMp007Capture_Click(object sender, RoutedEventArgs e)
+        {
+            if (!SpyTraceChosen())
+            {
+                return;
+            }
+            var synchro = new AutoResetEvent(false);
+            _mp007Device = new CPlainTraceMp007Device();
+            _mp007Device.Start(synchro);
+            Messenger.Default.Send(new StreamingCaptureMessage(EStreamingCaptureState.Start, synchro, true)
+                                   {
+                                       IsStreamingMp007 = true,
+                                       CaptureFile = NewCaptureFile(),
+                                       SerialNumberMp007 = CPlainTraceMp007Device.SERIAL_NUMBER,
+                                       BoardIdMp007 = CPlainTraceMp007Device.BOARD_ID,
+                                       VersionFpga = CPlainTraceMp007Device.FPGA_VERSION,
+                                       LicenseMp007 = new List<string>()
+                                   });
+        }
+
+        /// <summary>
+        /// The stop of an MP007 capture, asked by the menu or by the viewer, ends the device's
+        /// stream, whose end lets the viewer finish.
+        /// </summary>
+        private void OnStreamingCaptureMessage(StreamingCaptureMessage message)
+        {
+            if (!message.IsStreamingMp007 || message.CaptureState != EStreamingCaptureState.STOPPING)
+            {
+                return;
+            }
+            var device = Interlocked.Exchange(ref _mp007Device, null);
+            if (device != null)
+            {
+                device.Stop();
+            }
+        }
+
+        /// <summary>
         /// Tells the viewer the capture stops, then stops the device, whose stream end lets the
         /// viewer finish.
         /// </summary>
         private void StopCapture_Click(object sender, RoutedEventArgs e)
         {
+            if (_mp007Device != null)
+            {
+                Messenger.Default.Send(new StreamingCaptureMessage(EStreamingCaptureState.STOPPING, new AutoResetEvent(false), true) { IsStreamingMp007 = true });
+                return;
+            }
             if (_coupler == null)
             {
                 return;
@@ -123,8 +190,17 @@ namespace SymeRex
         {
             var args = ParseServerCommand(CommandText.Text);
             CommandReply.Text = "...";
-            var reply = await Task.Run(() => _plugin.MPManagerServerModeCallback(this, args));
-            CommandReply.Text = Convert.ToString(reply);
+            // As the host in server mode: failures are answered, not shown in a box.
+            CPersistentContext.IsConnectServerMode = true;
+            try
+            {
+                var reply = await Task.Run(() => _plugin.MPManagerServerModeCallback(this, args));
+                CommandReply.Text = Convert.ToString(reply);
+            }
+            finally
+            {
+                CPersistentContext.IsConnectServerMode = false;
+            }
         }
 
         /// <summary>
@@ -161,7 +237,7 @@ namespace SymeRex
         {
             Dispatcher.BeginInvoke(new Action(() =>
                                               {
-                                                  Progress.Visibility = e.State == ProgressBarEventArgs.EState.Hide ? Visibility.Hidden : Visibility.Visible;
+                                                  Progress.Visibility = e.State == ProgressBarEventArgs.EState.Display ? Visibility.Visible : Visibility.Hidden;
                                                   Progress.Value = e.NewValue;
                                                   ProgressText.Text = e.Text;
                                               }));

@@ -26,10 +26,8 @@ namespace DecodeUtils
         private string _lastReaderName;
         private bool _cardFrameSeen;
 
-        /// <summary>Raised when the trace tells which spy device recorded it (plain traces do not).</summary>
-#pragma warning disable 67
+        /// <summary>Raised when the trace tells which spy device recorded it (a capture does, see CPlainTrace).</summary>
         public static event EventHandler<SourceDeviceChangeEventArgs> SourceDeviceChanged;
-#pragma warning restore 67
 
         internal CDecoder(string name, bool isEntry, bool isFullDuplex, bool displayDecoder, bool statsEnabled)
         {
@@ -118,6 +116,13 @@ namespace DecodeUtils
         }
 
         #region Driven by the decoders manager
+
+        internal static void ReportSourceDevice(SpyDevice device)
+        {
+            var handler = SourceDeviceChanged;
+            if (handler != null)
+                handler(null, new SourceDeviceChangeEventArgs { SpyDevice = device });
+        }
 
         internal void SetCut(double from, double to, float fromPercent, float toPercent)
         {

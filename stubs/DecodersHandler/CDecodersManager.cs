@@ -234,7 +234,10 @@ namespace DecodersHandler
                     ? new StreamReader(entry.InputStream, CPlainTrace.TraceEncoding, false, 4096, true)
                     : new StreamReader(new FileStream(entry.EntryFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), CPlainTrace.TraceEncoding))
                 {
-                    CPlainTrace.ReadMagic(reader);
+                    SpyDevice device;
+                    CPlainTrace.ReadMagic(reader, out device);
+                    if (device != null)
+                        CDecoder.ReportSourceDevice(device);
                     _traceIsFile = !live;
 
                     IEnumerable<CPlainRecord> records = CPlainTrace.ReadRecords(reader);

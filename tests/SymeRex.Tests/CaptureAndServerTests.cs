@@ -11,6 +11,7 @@ using MPModel.Resources;
 using SymeRex.Business;
 using SymeRex.Controller;
 using SymeRex.Model;
+using SymeRex.ViewModel;
 using Xunit;
 
 namespace SymeRex.Tests
@@ -18,7 +19,8 @@ namespace SymeRex.Tests
     /// <summary>
     /// Crop files, the server-mode commands and the NAPA analyses, on the paths that touch no WPF
     /// type: the NAPA analysis of a short trace decoded by the decoders manager, the crop-file
-    /// conversion, and the FAIL answers given before any trace is loaded.
+    /// conversion, the FAIL answers given before any trace is loaded, and the spy device a capture
+    /// names.
     /// </summary>
     [Collection("Decoders manager")]
     public class CaptureAndServerTests
@@ -132,6 +134,29 @@ namespace SymeRex.Tests
             Assert.Equal("answer 2 (GENERATE AC): 6985 instead of 9000", result.DataCheckDetailStatusWord);
             Assert.False(result.DataCheckAllData);
             Assert.Contains("STATUS_WORD_CHECK=False", NapaAnalyzer.ErrorAnalyzeReply(result));
+        }
+
+        [Fact]
+        public void TraceInformationShowsTheSpyDeviceThatACaptureNames()
+        {
+            var device = new DeviceViewModel();
+            try
+            {
+                Decode(PaymentTrace);
+                Assert.Null(device.SourceDevice);
+
+                Decode(PaymentTrace.Replace("MPCLSS\n", "MPCLSS;MP007;1.2\n"));
+                Assert.Equal("MP007", device.SourceDevice.DeviceName);
+                Assert.Equal("1.2", device.SourceDevice.DriverVersion);
+
+                // An MP007 that reports version 0.0 keeps the last known version.
+                Decode(PaymentTrace.Replace("MPCLSS\n", "MPCLSS;MP007;0.0\n"));
+                Assert.Equal("1.2", device.SourceDevice.DriverVersion);
+            }
+            finally
+            {
+                device.Cleanup();
+            }
         }
 
         [Fact]

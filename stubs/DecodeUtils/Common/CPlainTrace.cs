@@ -4,7 +4,8 @@
 //
 // The plain trace format (text, UTF-8 without BOM, one record per line):
 //   Line 1, bytes 0-5: a magic, "MPCSII" for a contact trace, "MPCLSS" for a contactless trace.
-//           The rest of line 1 is ignored.
+//           The rest of line 1 is ignored, unless it is ;<device name>;<driver version>: the spy
+//           device that recorded the trace (a capture names it, e.g. "MPCLSS;MP007;1.0").
 //   Blank lines and lines starting with '#' are ignored. Fields are separated by ';'.
 //   Frame:   F;<start ns>;<end ns>;<sender>;<protocol line>;<bytes as hex, no spaces>[;<error>]
 //            sender = an ESender member name (PCD, PICC, PCD_A, PICC_A...); protocol line = the
@@ -80,10 +81,19 @@ namespace DecodeUtils.Common
         /// <summary>Reads line 1 and returns its magic; throws FormatException if it is none of the two.</summary>
         public static string ReadMagic(TextReader reader)
         {
+            SpyDevice device;
+            return ReadMagic(reader, out device);
+        }
+
+        /// <summary>As ReadMagic; device receives the spy device line 1 names, or null.</summary>
+        public static string ReadMagic(TextReader reader, out SpyDevice device)
+        {
             var line = reader.ReadLine();
             var magic = line == null || line.Length < 6 ? line : line.Substring(0, 6);
             if (magic != ContactMagic && magic != ContactlessMagic)
                 throw new FormatException("Not a trace: it does not start with " + ContactMagic + " or " + ContactlessMagic + ".");
+            var f = line.Length > 6 && line[6] == ';' ? line.Substring(7).Split(';') : null;
+            device = f != null && f.Length == 2 ? new SpyDevice { DeviceName = f[0].Trim(), DriverVersion = f[1].Trim() } : null;
             return magic;
         }
 
