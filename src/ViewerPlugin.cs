@@ -1294,10 +1294,10 @@ namespace SymeRex
                 Controller.LoadTraceFinished += ControllerOnLoadTraceFinished;
                 _synchroLoadTraceEvent.Reset();
                 LoadPluginFile(new LoadInViewerMessage{FilePath = mplogFilePath, ShowInViewer = true});
-                _synchroLoadTraceEvent.WaitOne(100 * 1000);
+                var loadFinished = _synchroLoadTraceEvent.WaitOne(100 * 1000);
                 Controller.LoadTraceFinished -= ControllerOnLoadTraceFinished;
 
-                if (_errorLoadTrace)
+                if (!loadFinished || _errorLoadTrace)
                 {
                     return "EXPORT" + ' ' + "FAIL" + ' ' + "VWR2100" + ' ' + string.Format("Error while loading the {0} file ", "mplog");
                 }
@@ -1336,8 +1336,8 @@ namespace SymeRex
 
         private void ControllerOnLoadTraceFinished(object sender, FinishedLoadTraceEventArgs finishedLoadTraceEventArgs)
         {
-            _synchroLoadTraceEvent.Set();
             _errorLoadTrace = finishedLoadTraceEventArgs.Error;
+            _synchroLoadTraceEvent.Set();
         }
 
         private object ExportStatRemote(object param)
@@ -1362,10 +1362,10 @@ namespace SymeRex
                 Controller.LoadTraceFinished += ControllerOnLoadTraceFinished;
                 _synchroLoadTraceEvent.Reset();
                 LoadPluginFile(new LoadInViewerMessage { FilePath = mplogFilePath, ShowInViewer = true });
-                _synchroLoadTraceEvent.WaitOne(100 * 1000);
+                var loadFinished = _synchroLoadTraceEvent.WaitOne(100 * 1000);
                 Controller.LoadTraceFinished -= ControllerOnLoadTraceFinished;
 
-                if (_errorLoadTrace)
+                if (!loadFinished || _errorLoadTrace)
                 {
                     return "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR2100" + ' ' + string.Format("Error while loading the {0} file ", "mplog");
                 }

@@ -378,18 +378,23 @@ namespace SymeRex
             DeleteDC(hDest);
             ReleaseDC(hDesk, hSrce);
 
-            // On ouvre une boite de dialog pour sauvegarder le fichier
-            var sfDialog = new VistaSaveFileDialog { DefaultExt = "png", Filter = "Png Files|*.png" };
-            var result = sfDialog.ShowDialog();
-
-            if (result == true)
+            try
             {
-                bm.Save(sfDialog.FileName, System.Drawing.Imaging.ImageFormat.Png);
-                MessageBoxTools.ShowModal("File saved as " + sfDialog.FileName);
-            }
+                // On ouvre une boite de dialog pour sauvegarder le fichier
+                var sfDialog = new VistaSaveFileDialog { DefaultExt = "png", Filter = "Png Files|*.png" };
+                var result = sfDialog.ShowDialog();
 
-            // on libere le bitmap
-            bm.Dispose();
+                if (result == true)
+                {
+                    bm.Save(sfDialog.FileName, System.Drawing.Imaging.ImageFormat.Png);
+                    MessageBoxTools.ShowModal("File saved as " + sfDialog.FileName);
+                }
+            }
+            finally
+            {
+                // on libere le bitmap
+                bm.Dispose();
+            }
         }
 
         #endregion

@@ -393,9 +393,9 @@ namespace SymeRex.Business
 
                 
                 FileInfo info = new FileInfo(config.FilePath);
-                // Read before the wait below. For a continuous-flow file that does not exist yet,
-                // this is where FileNotFoundException comes from and lands in the catch.
-                long length = info.Length;
+                // A missing file throws FileNotFoundException here and lands in the catch, except
+                // a continuous-flow file, whose length is read once the wait below has seen it.
+                long length = byContactContinuousFlow && !info.Exists ? 0 : info.Length;
 
                 Controller.SetLoadLowLevel(true);
                 // Launch Low Level display 
@@ -415,6 +415,7 @@ namespace SymeRex.Business
                         Thread thread = new Thread(param);
                         thread.Start(info);
                         thread.Join();
+                        length = info.Length;
                     }
 
                     // ViewerMaxTraceSize is compared in KB. Example: a setting of 2048 means files
@@ -535,9 +536,8 @@ namespace SymeRex.Business
         {
             ViewerSettingFiles.RecentFiles.AddRecentItem(filename);
 
-            // Blocks the caller until the previous worker has completed and unsubscribed. Called
-            // from the UI thread, a stuck worker freezes the UI.
-            BckGndSync.WaitOne();
+            // Waits until the previous worker has completed and unsubscribed.
+            WaitBckGndSync();
 
             _bgwLoadLogHl = new BackgroundWorker {WorkerReportsProgress = true, WorkerSupportsCancellation = true};                        
             SubscribeUnsubscribeInitializeAndLaunchBgWorker2();
@@ -658,6 +658,22 @@ namespace SymeRex.Business
         }
 
         /// <summary>
+        /// The completion handler that releases BckGndSync is queued on the UI thread, so a wait
+        /// on that thread keeps the dispatcher running until the previous worker has completed.
+        /// </summary>
+        private void WaitBckGndSync()
+        {
+            var dispatcher = System.Windows.Application.Current != null ? System.Windows.Application.Current.Dispatcher : null;
+            while (!BckGndSync.WaitOne(50))
+            {
+                if (dispatcher != null && dispatcher.CheckAccess())
+                {
+                    dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => { }));
+                }
+            }
+        }
+
+        /// <summary>
         /// Records the path in recent files before waiting, so it is added even if the load later
         /// fails. A failed load removes it in the worker.
         /// </summary>
@@ -670,7 +686,7 @@ namespace SymeRex.Business
 
             ViewerSettingFiles.RecentFiles.AddRecentItem(config.FilePath);
             
-            BckGndSync.WaitOne();
+            WaitBckGndSync();
 
             _bgwLoadLogHl = new BackgroundWorker {WorkerReportsProgress = true, WorkerSupportsCancellation = true};            
             SubscribeUnsubscribeInitializeAndLaunchBgWorker();            
@@ -694,7 +710,7 @@ namespace SymeRex.Business
                 ViewerSettingFiles.RecentFiles.AddRecentItem(file);
             }
 
-            BckGndSync.WaitOne();
+            WaitBckGndSync();
 
             _bgwLoadLogHl = new BackgroundWorker {WorkerReportsProgress = true, WorkerSupportsCancellation = true};            
             SubscribeUnsubscribeInitializeAndLaunchBgWorkerFiles();

@@ -148,7 +148,7 @@ namespace SymeRex.Controller
                         // The measure id is written as eight hex digits to match the measure
                         // format table, so 26 is looked up as "0000001A". An error whose measure
                         // is not found is skipped.
-                        DataRow[] er = Model.MeasuresFormat.Tables["Measure"].Select("Family=" + error["FAMILY"] + " and Value=" + Int32.Parse(error["MEASURE"].ToString()).ToString("X8"));
+                        DataRow[] er = Model.MeasuresFormat.Tables["Measure"].Select("Family=" + error["FAMILY"] + " and Value='" + Int32.Parse(error["MEASURE"].ToString()).ToString("X8") + "'");
                         if(er.Length > 0)
                         {
                             errorType.Add(new TimingAnalysisErrorType(er[0]["Name"].ToString(), true));

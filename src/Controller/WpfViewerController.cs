@@ -267,15 +267,15 @@ namespace SymeRex.Controller
                         p.XValue = prev.XValue;
                         p.IsError = true;
 
-                        if (String.Compare(serieName, "Vr", StringComparison.OrdinalIgnoreCase) == 0)
-                            continue;
-
-                        if (!_protocolNames.Contains(errorsSerieName))
+                        if (String.Compare(serieName, "Vr", StringComparison.OrdinalIgnoreCase) != 0)
                         {
-                            _viewModel.AddLine(errorsSerieName, true, ProtocolConfiguration.DataLevelDisplay.LowLevel, true, thresholds);
-                            _protocolNames.Add(errorsSerieName);
+                            if (!_protocolNames.Contains(errorsSerieName))
+                            {
+                                _viewModel.AddLine(errorsSerieName, true, ProtocolConfiguration.DataLevelDisplay.LowLevel, true, thresholds);
+                                _protocolNames.Add(errorsSerieName);
+                            }
+                            _viewModel.MainViewModel.AddLowLevelEvent(p, errorsSerieName, EventModel.IsDecodingEnded);
                         }
-                        _viewModel.MainViewModel.AddLowLevelEvent(p, errorsSerieName, EventModel.IsDecodingEnded);
                     }
                     _viewModel.MainViewModel.AddLowLevelEvent(prev, serieName, EventModel.IsDecodingEnded);
                 }

@@ -148,11 +148,28 @@ namespace SymeRex.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             CTimingsAnalyseModel model = Analyse(new Controller(new CTimingsAnalyseModel()).Limits("ISO_7816"));
             model.LogTimeUnity = "Ns";
+            // A measure whose hex id holds a letter, 26 = "0000001A", and one error of it.
+            DataRow measure = model.MeasuresFormat.Tables["Measure"].NewRow();
+            measure["Family"] = "3";
+            measure["Value"] = "0000001A";
+            measure["Name"] = "Hex error";
+            measure["Unit"] = "byte";
+            model.MeasuresFormat.Tables["Measure"].Rows.Add(measure);
+            DataRow error = model.ErrorResults.Tables["ERROR"].NewRow();
+            error["FAMILY"] = "3";
+            error["MEASURE"] = "26";
+            error["VALUE"] = "7";
+            error["DATE"] = "41000000";
+            model.ErrorResults.Tables["ERROR"].Rows.Add(error);
             string file = Path.Combine(Path.GetTempPath(), "SymeRexTimings_" + Guid.NewGuid().ToString("N") + ".txt");
+            string csv = Path.ChangeExtension(file, ".csv");
             try
             {
                 model.ExportToText(file);
                 string[] lines = File.ReadAllLines(file);
+                model.ExportToCsv(csv);
+                Assert.Contains("Hex error;7;41000000;;byte;", File.ReadAllLines(csv));
+                Assert.Contains("Hex error".PadRight(90) + "7".PadRight(30) + "41000000".PadRight(30) + "".PadRight(30) + "byte", lines);
 
                 Assert.Contains("Character guard time".PadRight(90) + "1200000".PadRight(30) + "33700000".PadRight(30) + "1250000".PadRight(30) + "Ns", lines);
                 Assert.Contains("Character error".PadRight(90) + "63".PadRight(30) + "39000000".PadRight(30) + "".PadRight(30) + "byte", lines);
@@ -164,6 +181,7 @@ namespace SymeRex.Tests
             {
                 CultureInfo.CurrentCulture = culture;
                 File.Delete(file);
+                File.Delete(csv);
             }
         }
     }

@@ -120,8 +120,8 @@ namespace SymeRex.Business.TimingsAnalyse
                             {
                                 // The error report stores the measure as a decimal number, while
                                 // the format table stores it as 8 hex digits, e.g. 16 becomes
-                                // "00000010".
-                                DataRow[] drMeasure = _measuresFormat.Tables["Measure"].Select("Family=" + meas["FAMILY"] + " and Value=" + int.Parse(meas["MEASURE"].ToString()).ToString("X8"));
+                                // "00000010"; it is quoted, as the Value column holds text.
+                                DataRow[] drMeasure = _measuresFormat.Tables["Measure"].Select("Family=" + meas["FAMILY"] + " and Value='" + int.Parse(meas["MEASURE"].ToString()).ToString("X8") + "'");
                                 if (drMeasure.Length > 0)
                                 {
                                     sw.Write(drMeasure[0]["Name"].ToString());
@@ -223,7 +223,7 @@ namespace SymeRex.Business.TimingsAnalyse
                             {
                                 // The measure id is converted to 8 hex digits to match the format
                                 // table, as in the text export.
-                                DataRow[] drMeasure = _measuresFormat.Tables["Measure"].Select("Family=" + meas["FAMILY"] + " and Value=" + int.Parse(meas["MEASURE"].ToString()).ToString("X8"));
+                                DataRow[] drMeasure = _measuresFormat.Tables["Measure"].Select("Family=" + meas["FAMILY"] + " and Value='" + int.Parse(meas["MEASURE"].ToString()).ToString("X8") + "'");
                                 if (drMeasure.Length > 0)
                                 {
                                     sw.Write(drMeasure[0]["Name"].ToString());

@@ -232,7 +232,7 @@ namespace SymeRex.Business.TimingsAnalyse
                                         DataRow drResult = results.Tables["results"].NewRow();
                                         drResult["FamilyId"] = drFamily["Value"];
                                         drResult["FamilyName"] = drFamily["Name"];
-                                        drResult["MeasureId"] = drMeasure["Value"];
+                                        drResult["MeasureId"] = int.Parse(drMeasure["Value"].ToString(), NumberStyles.AllowHexSpecifier);
                                         drResult["MeasureName"] = drMeasure["Name"];
                                         drResult["MeasureUnit"] = drMeasure["Unit"];
                                         drResult["MeasureDisplayColor"] = drMeasure["Color"];
@@ -249,12 +249,12 @@ namespace SymeRex.Business.TimingsAnalyse
                                 }
                             }
                         }
-                        // CloseAnalyse is reached only on the success path; the failure returns
-                        // skip it.
                         AnalyseCloseAnalyse();
                         return pathErrorreport;
                     }
                 }
+                // A failed protocol or file step closes the session opened above.
+                AnalyseCloseAnalyse();
             }
 
             return string.Empty;
@@ -334,7 +334,7 @@ namespace SymeRex.Business.TimingsAnalyse
                                         DataRow drResult = results.Tables["results"].NewRow();
                                         drResult["FamilyId"] = drFamily["Value"];
                                         drResult["FamilyName"] = drFamily["Name"];
-                                        drResult["MeasureId"] = drMeasure["Value"];
+                                        drResult["MeasureId"] = int.Parse(drMeasure["Value"].ToString(), NumberStyles.AllowHexSpecifier);
                                         drResult["MeasureName"] = drMeasure["Name"];
                                         drResult["MeasureUnit"] = drMeasure["Unit"];
                                         drResult["MeasureDisplayColor"] = drMeasure["Color"];
@@ -354,6 +354,7 @@ namespace SymeRex.Business.TimingsAnalyse
                         return pathErrorreport;
                     }
                 }
+                AnalyseCloseAnalyse();
             }
 
             return string.Empty;
