@@ -127,6 +127,19 @@ namespace SymeRex.Tests
         }
 
         [Fact]
+        public void DecoderRowsReplacedByABlockAreNotified()
+        {
+            var decoder = new DecoderViewModel(LoadDecoder());
+            var changed = new List<string>();
+            decoder.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            decoder.ProcessData(Block(Frame("REQA", ESender.PCD_A, 0, 10)));
+
+            Assert.Contains(nameof(DecoderViewModel.EventStatisticRowViewModels), changed);
+            Assert.Equal(1, Count(decoder.EventStatisticRowViewModels, "REQA"));
+        }
+
+        [Fact]
         public void TraceInformationCountsEventsBytesAndDuration()
         {
             LoadDecoder();
@@ -142,6 +155,22 @@ namespace SymeRex.Tests
             Assert.Equal("14 bytes (Card: 9 bytes, Reader: 5 bytes)", traceInfo.TraceInfo.DataTransferred);
             Assert.Equal("1 (Card: 1, Reader: 0)", traceInfo.TraceInfo.Retransmission);
             Assert.Equal("4,000 ns", traceInfo.TraceInfo.DurationTraceString);
+            traceInfo.Cleanup();
+        }
+
+        [Fact]
+        public void TraceInformationSkipsANullEventOfTheBlock()
+        {
+            LoadDecoder();
+            var traceInfo = new TraceInfoViewModel();
+
+            traceInfo.AddEventBlock(Block(
+                null,
+                Frame("I-BLOCK", ESender.PCD_A, 1000, 2000, 5),
+                Frame("I-BLOCK", ESender.PICC_A, 4000, 5000, 7)));
+
+            Assert.Equal(2, traceInfo.TraceInfo.EventNumberTrace);
+            Assert.Equal("12 bytes (Card: 7 bytes, Reader: 5 bytes)", traceInfo.TraceInfo.DataTransferred);
             traceInfo.Cleanup();
         }
 

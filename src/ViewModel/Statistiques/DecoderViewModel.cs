@@ -52,7 +52,19 @@ namespace SymeRex.ViewModel.Statistiques
             }
         }
 
-        public ObservableCollectionExtended<StatisticRowViewModel> EventStatisticRowViewModels { get; set; }
+        private ObservableCollectionExtended<StatisticRowViewModel> _eventStatisticRowViewModels;
+        public ObservableCollectionExtended<StatisticRowViewModel> EventStatisticRowViewModels
+        {
+            get { return _eventStatisticRowViewModels; }
+            set
+            {
+                if (_eventStatisticRowViewModels == value)
+                    return;
+
+                _eventStatisticRowViewModels = value;
+                RaisePropertyChanged("EventStatisticRowViewModels");
+            }
+        }
         public ErrorsRepository ErrorsRepository { get; set; }
         public string CardSenderName { get; set; }
         public string ReaderSenderName { get; set; }
@@ -81,8 +93,7 @@ namespace SymeRex.ViewModel.Statistiques
             if (_analyzer == null)
                 return;
             _analyzer.ProcessDataBlock(cEventBlock);
-            // The rows collection is replaced by the analyser's own collection, and no change
-            // notification is raised for it.
+            // The rows collection is replaced by the analyser's own collection.
             EventStatisticRowViewModels = _analyzer.StatisticRowViewModels;
             ErrorsRepository = _analyzer.ProtocolErrors;
 

@@ -392,7 +392,7 @@ namespace SymeRex.ViewModel.Statistiques
         public bool ErrorCrc()
         {
             var index = _errors.FindIndex(e => e.ErrorType.Contains("CRC"));
-            return index <= 0;
+            return index >= 0;
         }
 
         public override void Cleanup()

@@ -728,6 +728,10 @@ namespace SymeRex.ViewModel.Statistiques
                            "tFSOFF Variance" + separator +
                            "tFSOFF Ecart Type");
                 builder.Append("\r\n");
+            // The rows are read inside the guarded block: SelectedStatisticRow is null when no
+            // decoder is selected, and the catch below reports it as the XML export does.
+            try
+                {
                 foreach (StatisticRowViewModel elem in SelectedStatisticRow)
                 {
                     // A null row is skipped, but the line break after it is still written, so it
@@ -748,10 +752,6 @@ namespace SymeRex.ViewModel.Statistiques
                     builder.Append("\r\n");
                 }
 
-            // Only the file write is guarded. Errors raised while building the text, such as a
-            // null row collection, are not caught here.
-            try
-                {
                      using (var fileStream = System.IO.File.Open(path.Replace('/', System.IO.Path.DirectorySeparatorChar), System.IO.FileMode.Create))
                      using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileStream, System.Text.Encoding.GetEncoding(1252)))
                     {
@@ -1107,10 +1107,11 @@ namespace SymeRex.ViewModel.Statistiques
         {
             // The end-of-decoding marker carries no real decoder name. It is redirected to the
             // first known decoder so that GetDecoder below receives a name it can resolve. If no
-            // decoder has been added yet, FirstOrDefault returns null and the property access
-            // throws.
+            // decoder has been added yet, there is none to redirect it to, and nothing to end.
             if (cEventBlock.DecoderName.Equals(ViewerStringResources.EndOfDecoding))
             {
+                if (this._decoders.Count == 0)
+                    return;
                 CEventBlock data = new CEventBlock
                 {
                     DecoderName = this._decoders.FirstOrDefault().DecoderName,
@@ -1160,9 +1161,16 @@ namespace SymeRex.ViewModel.Statistiques
 
             // The new decoder view model is added to _decoders only inside the dispatched action.
             // A later block for the same decoder that arrives before this action runs will not
-            // find it, and will create another view model.
+            // find it, so its action feeds the view model added in the meantime, if any.
             CrossThreadUtility.InvokeAction(DispatcherPriority.Loaded, () =>
             {
+                DecoderViewModel added = _decoders.FirstOrDefault(p => p != null && p.DecoderName == de.DecoderName);
+                if (added != null)
+                {
+                    added.ProcessData(cEventBlock);
+                    return;
+                }
+
                 // A block whose events are all of type "Reset", or that has no events, creates no
                 // decoder entry. The decoder then stays absent until a block with some other event
                 // arrives.

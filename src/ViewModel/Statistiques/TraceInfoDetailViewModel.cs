@@ -189,8 +189,9 @@ namespace SymeRex.ViewModel.Statistiques
 
             foreach (CEventBase eventBase in cEventBlock.EventList)
             {
-                // Hidden events add nothing to the count, byte totals, S(WTX) counts or end date.
-                if(eventBase.EventShouldNotBeDisplayed)
+                // Null and hidden events add nothing to the count, byte totals, S(WTX) counts or end
+                // date.
+                if(eventBase == null || eventBase.EventShouldNotBeDisplayed)
                     continue;
                 
                 EventNumberTrace += 1;

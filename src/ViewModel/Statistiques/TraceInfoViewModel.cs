@@ -110,7 +110,7 @@ namespace SymeRex.ViewModel.Statistiques
             if (decoder.StatsEnabled)
             {
                 // Do not keep reset event alone
-                if (cEventBlock.EventList.FirstOrDefault(p => p.EventType.EventType != "Reset") != null)
+                if (cEventBlock.EventList.FirstOrDefault(p => p != null && p.EventType.EventType != "Reset") != null)
                 {
                     // At most one entry exists per decoder name; later blocks for the same decoder
                     // go into the existing entry.
