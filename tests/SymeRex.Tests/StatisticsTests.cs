@@ -159,16 +159,19 @@ namespace SymeRex.Tests
         }
 
         [Fact]
-        public void TraceInformationSkipsANullEventOfTheBlock()
+        public void StatisticsAndTraceInformationSkipANullEventOfTheBlock()
         {
-            LoadDecoder();
+            var decoder = new DecoderViewModel(LoadDecoder());
             var traceInfo = new TraceInfoViewModel();
-
-            traceInfo.AddEventBlock(Block(
+            var block = Block(
                 null,
                 Frame("I-BLOCK", ESender.PCD_A, 1000, 2000, 5),
-                Frame("I-BLOCK", ESender.PICC_A, 4000, 5000, 7)));
+                Frame("I-BLOCK", ESender.PICC_A, 4000, 5000, 7));
 
+            decoder.ProcessData(block);
+            traceInfo.AddEventBlock(block);
+
+            Assert.Equal(2, Count(decoder.EventStatisticRowViewModels, "I-BLOCK"));
             Assert.Equal(2, traceInfo.TraceInfo.EventNumberTrace);
             Assert.Equal("12 bytes (Card: 7 bytes, Reader: 5 bytes)", traceInfo.TraceInfo.DataTransferred);
             traceInfo.Cleanup();

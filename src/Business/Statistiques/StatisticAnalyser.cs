@@ -69,7 +69,7 @@ namespace SymeRex.Business.Statistiques
         {
             foreach (CEventBase ce in ceventBlock.EventList)
             {
-                if (!ce.EventShouldNotBeDisplayed)
+                if (ce != null && !ce.EventShouldNotBeDisplayed)
                 {
                     string sender = SenderToTechnology.GetSender(ce.Direction);
                     string technology = SenderToTechnology.GetTechnology(ce.Direction);

@@ -1174,7 +1174,7 @@ namespace SymeRex.ViewModel.Statistiques
                 // A block whose events are all of type "Reset", or that has no events, creates no
                 // decoder entry. The decoder then stays absent until a block with some other event
                 // arrives.
-                if (cEventBlock.EventList.FirstOrDefault(p => p.EventType.EventType != "Reset") == null)
+                if (cEventBlock.EventList.FirstOrDefault(p => p != null && p.EventType.EventType != "Reset") == null)
                     return;
 
                 de.ProcessData(cEventBlock);
