@@ -298,11 +298,12 @@ namespace SymeRex.ViewModel
         #region Overrides
 
         /// <summary>
-        /// Nodes are cleaned one by one before the reference is dropped. The parent link is cut so
-        /// the row does not keep the grid alive.
+        /// The row leaves the messenger, then nodes are cleaned one by one before the reference is
+        /// dropped. The parent link is cut so the row does not keep the grid alive.
         /// </summary>
         public override void Cleanup()
         {
+            base.Cleanup();
             _parent = null;
             if (Nodes != null)
                 foreach (var n in Nodes)

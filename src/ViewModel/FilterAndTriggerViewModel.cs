@@ -119,8 +119,8 @@ namespace SymeRex.ViewModel
 
 
         /// <summary>
-        /// Appends with no duplicate check. When the protocol is new, it is created with only the
-        /// reader list, and its card list stays null.
+        /// Appends with no duplicate check. When the protocol is new, it is created with this frame
+        /// in its reader list and an empty card list.
         /// </summary>
         public void AddReaderFrameInFilter(string protocol, string frame, bool visibility = true)
         {
@@ -137,8 +137,8 @@ namespace SymeRex.ViewModel
         }
 
         /// <summary>
-        /// Mirror of the reader variant: a newly created protocol has only the card list set, and
-        /// its reader list stays null.
+        /// Mirror of the reader variant: a newly created protocol has this frame in its card list
+        /// and an empty reader list.
         /// </summary>
         public void AddCardFrameInFilter(string protocol, string frame, bool visibility = true)
         {
@@ -277,7 +277,8 @@ namespace SymeRex.ViewModel
                 if (_selectConditionTrigger == value)
                     return;
                 _selectConditionTrigger = value;
-                // Raises TriggerCondition because that property is derived from this string.
+                // Raises TriggerCondition too, because that property is derived from this string.
+                RaisePropertyChanged("SelectConditionTrigger");
                 RaisePropertyChanged("TriggerCondition");
             }
         }
@@ -491,14 +492,14 @@ namespace SymeRex.ViewModel
     }
 
     /// <summary>
-    /// Frame filter for one protocol, with separate reader and card frame lists. Either list can be
-    /// null, depending on how the protocol was added.
+    /// Frame filter for one protocol, with separate reader and card frame lists. Both lists start
+    /// empty, whichever side the protocol was first added from.
     /// </summary>
     public class ProtocolFilter : ViewModelBase
     {
         public string Name { get; set; }
-        public ObservableCollection<FilterTriggerDictionary> ReaderFilterFrames { get; set; }
-        public ObservableCollection<FilterTriggerDictionary> CardFilterFrames { get; set; }
+        public ObservableCollection<FilterTriggerDictionary> ReaderFilterFrames { get; set; } = new ObservableCollection<FilterTriggerDictionary>();
+        public ObservableCollection<FilterTriggerDictionary> CardFilterFrames { get; set; } = new ObservableCollection<FilterTriggerDictionary>();
         
         bool _isSelected;
         public bool IsSelected

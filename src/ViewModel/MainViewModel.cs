@@ -713,14 +713,10 @@ namespace SymeRex.ViewModel
 
             // A short fixed pause is made before the view models are released.
             Thread.Sleep(500);
-            // Setting the property to null first notifies the bindings; the field check below then
-            // sees null, so the later Cleanup pass runs on the old list.
+            // Setting the property to null first notifies the bindings; the old list is kept aside
+            // and cleaned up after the Cleanup pass, which releases the lanes they share first.
+            var protocolListData = _protocolListData;
             ProtocolListData = null;
-            if (_protocolListData != null)
-            {
-                _protocolListData.Cleanup() ;
-                _protocolListData = null;
-            }
             if (_viewportData != null)
             {
                 _viewportData.Cleanup() ;
@@ -741,6 +737,10 @@ namespace SymeRex.ViewModel
 
             Cleanup();
 
+            if (protocolListData != null)
+            {
+                protocolListData.Cleanup() ;
+            }
         }
         /// <summary>
         /// Action when trace is to open
@@ -1009,12 +1009,9 @@ namespace SymeRex.ViewModel
         public void ResetStat()
         {
 
-            // Clearing the flag lets the next block start a fresh worker even if a previous one
-            // has not seen its end marker.
-            lock (_lockWriting)
-            { 
-                _isWritingStat = false;
-            }
+            // The flag is left as it is: a worker that has not seen its end marker is still
+            // running and takes the next blocks from the queue, so no second worker is started on
+            // the same statistics models.
         }
 
         /// <summary>
@@ -1091,11 +1088,15 @@ namespace SymeRex.ViewModel
 
             // Clearing the flag under the lock lets the next AddDataToStatistiquesModel call start
             // a new worker; until then, new blocks are only enqueued and picked up by the running
-            // loop.
+            // loop. A block queued after the end marker was taken found the flag still set, so a
+            // new worker is started for it here.
+            bool blocksLeft;
             lock (_lockWriting)
             {
-                _isWritingStat = false;
+                _isWritingStat = blocksLeft = !_qBlocks.IsEmpty;
             }
+            if (blocksLeft)
+                ThreadPool.QueueUserWorkItem(w => TreatStatsRender());
         }
 
 

@@ -229,9 +229,16 @@ namespace SymeRex.ViewModel
 
         private void TraceList_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            // Runs for every kind of change, including removals and resets. Those carry no
-            // NewItems, so the method returns after this call.
+            // Runs for every kind of change, including removals and resets. Removed traces are
+            // unsubscribed; those changes carry no NewItems, so the method then returns.
             CheckProtocolsVisibility();
+            if (notifyCollectionChangedEventArgs != null && notifyCollectionChangedEventArgs.OldItems != null)
+            {
+                foreach (var oldProtocol in notifyCollectionChangedEventArgs.OldItems.OfType<TraceViewModel>())
+                {
+                    oldProtocol.Configuration.PropertyChanged -= Configuration_PropertyChanged;
+                }
+            }
             if (notifyCollectionChangedEventArgs == null || notifyCollectionChangedEventArgs.NewItems == null)
             {
                 return;

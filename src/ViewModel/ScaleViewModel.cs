@@ -148,13 +148,15 @@ namespace SymeRex.ViewModel
             }
 
             // CLK and ETU are kept as chosen. Any other unit is replaced on every update by the
-            // unit GetUnit picks for the current span.
-            if(_unit != TimeUnit.CLK && _unit != TimeUnit.ETU)
+            // unit GetUnit picks for the current span, once there is viewport data to measure it.
+            if(_data != null && _unit != TimeUnit.CLK && _unit != TimeUnit.ETU)
             {
                 _unit = TimeFormatter.GetUnit(GetEnd() - GetStart());                
             }
             ComputeSteps();
             RaisePropertyChanged("Steps");
+            RaisePropertyChanged("StartString");
+            RaisePropertyChanged("EndString");
         }
 
 

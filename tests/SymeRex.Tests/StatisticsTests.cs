@@ -165,6 +165,37 @@ namespace SymeRex.Tests
         }
 
         [Fact]
+        public void FilterTakesFramesFromEitherSideOfANewProtocol()
+        {
+            var filter = new FilterAndTriggerViewModel();
+            filter.AddReaderFrameInFilter("A", "REQA");
+            filter.AddCardFrameInFilter("B", "ATQA");
+            filter.AddReaderFrameInFilter("C", "WUPA");
+
+            // Check/uncheck all reaches a protocol that has frames on one side only.
+            filter.ResetfilterConfigurationCommand.Execute(null);
+            filter.AddCardFrameInFilter("A", "ATQA");
+            filter.AddReaderFrameInFilter("B", "REQA");
+
+            Assert.Equal(new[] { "ATQA" }, filter.ProtocolFilterList[0].CardFilterFrames.Select(f => f.Key));
+            Assert.Equal(new[] { "REQA" }, filter.ProtocolFilterList[1].ReaderFilterFrames.Select(f => f.Key));
+            Assert.False(filter.ProtocolFilterList[2].ReaderFilterFrames[0].Value);
+        }
+
+        [Fact]
+        public void FilterConditionSetInCodeIsShownByItsBindings()
+        {
+            // As when a saved filter is loaded.
+            var filter = new FilterAndTriggerViewModel();
+            var changed = new List<string>();
+            filter.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            filter.SelectConditionTrigger = ETriggerCondition.FIELD.Name();
+
+            Assert.Contains("SelectConditionTrigger", changed);
+        }
+
+        [Fact]
         public void FilterCopyKeepsWhatWasSetBeforeTheDialogEdits()
         {
             // The copy the dialog falls back to on cancel must hold the mask the user set, and the

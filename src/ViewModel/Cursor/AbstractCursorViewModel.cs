@@ -99,13 +99,6 @@ namespace SymeRex.ViewModel.Cursor
             _fc = message.Fc;
             _isEtuActivated = message.IsEtuActivated;
 
-            // Listeners are told before _traceUnit is recomputed, so anything they read that
-            // depends on the unit still sees the previous one.
-            if (ShownValueChanged != null)
-                {
-                ShownValueChanged(this, null);
-                }
-                
             // As in the constructor; the main view model never sends both flags on.
             _traceUnit = _traceUnitBase;
             if (_isEtuActivated)
@@ -115,6 +108,12 @@ namespace SymeRex.ViewModel.Cursor
             if (_isPerFc)
                 {
                 _traceUnit = Timeunit.PerFc;
+                }
+
+            // Listeners are told once _traceUnit is recomputed, so what they read is in the new unit.
+            if (ShownValueChanged != null)
+                {
+                ShownValueChanged(this, null);
                 }
             RaisePropertyChanged(() => FormattedDate);
             }

@@ -242,8 +242,11 @@ namespace SymeRex.ViewModel.Cursor
         public override void Cleanup()
             {
             base.Cleanup();
-            // Cleanup does not detach OnShownValueChanged from the model cursor, so the cursor
-            // keeps a reference to this object.
+            // The model cursor can outlive this object, so the handler is detached first.
+            if (_cursor != null)
+                {
+                _cursor.ShownValueChanged -= OnShownValueChanged;
+                }
             Cursor = null;
             if (Configuration != null)
                 {

@@ -450,8 +450,16 @@ namespace SymeRex.ViewModel.TraceViewModels
         }
         else if ( !GetMinimapEventList() )
         {
-          _isComputingLod = false;
-          return;
+          // Nothing to reload, unless the range moved while it was checked.
+          lock ( _lkRender )
+          {
+            if ( !_shouldRecomputeLod )
+            {
+              _isComputingLod = false;
+              return;
+            }
+          }
+          continue;
         }
 
         // Raised from the worker thread, so bindings to EventList are notified off the UI thread.
@@ -502,6 +510,11 @@ namespace SymeRex.ViewModel.TraceViewModels
     {
       lock (lockk)
       {
+        // A lane cleaned up during a render has no algorithm left, even when the cache still
+        // covers the view.
+        if ( _lodAlgorithm == null )
+          return false;
+
         CLodElement el;
         double start = ViewportData.StartStatic;
         double end = ViewportData.StartStatic + ViewportData.DurationStatic;
@@ -520,9 +533,6 @@ namespace SymeRex.ViewModel.TraceViewModels
           // served from the cache. Example: view 100–110 s loads 90–120 s.
           start = cstart - 1 * cduration;
           end = cstart + 2 * cduration;
-          if ( _lodAlgorithm == null )
-            return false;
-
           _eventList = _lodAlgorithm.GetDetailedElementsRange( start, end, false, 6000);
           // The cached bounds are clamped to the trace's own extent. A view at the edge of the
           // trace therefore still counts as covered on that side, and pan checks stay consistent.
