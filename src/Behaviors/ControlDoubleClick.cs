@@ -26,8 +26,10 @@ namespace SymeRex.Behaviors
         {
             Control control = d as Control;
             // The handler fetches the command at click time, so it always runs the currently bound
-            // command.
-            control.PreviewMouseDoubleClick += Element_PreviewMouseDoubleClick;
+            // command. It is attached once, and removed when the command is cleared.
+            control.PreviewMouseDoubleClick -= Element_PreviewMouseDoubleClick;
+            if (e.NewValue != null)
+                control.PreviewMouseDoubleClick += Element_PreviewMouseDoubleClick;
         }
 
         private static void Element_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)

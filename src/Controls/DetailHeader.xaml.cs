@@ -46,6 +46,8 @@ namespace SymeRex.Controls
         /// </summary>
         private void DetailHeader_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_vm != null)
+                _vm.GroupSortChanged -= OnGroupSortChanged;
             _vm = DataContext as DetailGridViewModel;
             if (_vm != null)
             {

@@ -26,7 +26,7 @@ namespace SymeRex.Converters {
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			var thickness = (Thickness)value;
-			return ViewportData.ToViewportRelativeDuration(thickness.Left) + ViewportData.OverallStart;
+			return ViewportData.ToAbsoluteDuration(thickness.Left) + ViewportData.OverallStart;
 		}
 
 		public override object ProvideValue(IServiceProvider serviceProvider) {

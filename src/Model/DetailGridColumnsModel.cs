@@ -62,6 +62,8 @@ namespace SymeRex.Model
             TR1 = new DetailColumn(Tr1Name, false, 70, 15);
             TFSOFF = new DetailColumn(TFSOFFName, false, 100, 16);
             Eof = new DetailColumn(EofName, false, 70, 17);
+            foreach (var column in ColumnsInfo)
+                column.VisibilityChanged += Column_VisibilityChanged;
         }
 
         /// <summary>
@@ -118,7 +120,8 @@ namespace SymeRex.Model
         }
 
         /// <summary>
-        /// Attached to each column by ReadXml. It forwards the column as the sender.
+        /// Attached to each column by the constructor and ReadXml. It forwards the column as the
+        /// sender.
         /// </summary>
         public void Column_VisibilityChanged(object sender, EventArgs e)
         {
@@ -226,6 +229,8 @@ namespace SymeRex.Model
 
             reader.ReadStartElement("Eof");
             Eof = (DetailColumn)valuesSerializer.Deserialize(reader);
+            reader.ReadEndElement();
+            // Consumes the wrapper's end tag, so the outer reader goes on with the next member.
             reader.ReadEndElement();
 
             // Handlers are attached only after every column is read. The new columns had no

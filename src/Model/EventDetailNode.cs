@@ -125,11 +125,9 @@ namespace SymeRex.Model
         {
           return "";
         }
-        // Reached only for values other than zero, so it also covers negative counts, which get
-        // the singular label without a space.
-        if (NbBytes <= 1)
+        if (NbBytes == 1)
         {
-          return "(" + NbBytes + "byte)";
+          return "(" + NbBytes + " byte)";
         }
         return "(" + NbBytes + " bytes)";
       }

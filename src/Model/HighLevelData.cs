@@ -211,12 +211,12 @@ namespace SymeRex.Model
 
     private string EscapeCSV(string content)
     {
-      // Only the separator triggers quoting; a value that already contains a double quote is
-      // wrapped without doubling it. Null content throws.
-      if (content.Contains(Separator)) // avoid unecessary quotes
+      // The separator, a double quote or a line break triggers quoting, and double quotes are
+      // doubled. Null content throws.
+      if (content.Contains(Separator) || content.Contains("\"") || content.Contains("\n") || content.Contains("\r")) // avoid unecessary quotes
       {
         // We must add escape characters
-        return '"' + content + '"';
+        return '"' + content.Replace("\"", "\"\"") + '"';
       }
       return content;
     }

@@ -174,9 +174,7 @@ namespace SymeRex.Model
             {
                 _lodDict.Clear();
             }
-            // After this the field is null, so a later AddEvent or GetLodDataForProtocol would
-            // throw.
-            _lodDict = null;
+            _lodDict = new ConcurrentDictionary<string, CLodAlgorithm>();
             this.ResetBounds();
             this.Clear();
         }

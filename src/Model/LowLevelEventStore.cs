@@ -36,9 +36,7 @@ namespace SymeRex.Model
             set
             {
                 _canConvertToEtu = value;
-                // Raising this with no subscriber throws, because the handler is invoked without a
-                // null check.
-                CanConvertToEtuChanged(this, new EventArgs());
+                CanConvertToEtuChanged?.Invoke(this, new EventArgs());
             }
         }
 
@@ -53,7 +51,7 @@ namespace SymeRex.Model
             {
                 _isContactlessTrace = value;
                 // This raises CanConvertToEtuChanged, not a separate event of its own.
-                CanConvertToEtuChanged(this, new EventArgs());
+                CanConvertToEtuChanged?.Invoke(this, new EventArgs());
             }
         }
 
@@ -67,7 +65,7 @@ namespace SymeRex.Model
             set
             {
                 _isQiTrace = value;
-                IsQiTraceChanged(this, new EventArgs());
+                IsQiTraceChanged?.Invoke(this, new EventArgs());
             }
         }
 

@@ -98,8 +98,14 @@ namespace SymeRex.Model
                 Mouse.OverrideCursor = Cursors.Wait;
                 _visibility = value;
 
-                Messenger.Default.Send<ProtocolVisibilityChangedMessage>(new ProtocolVisibilityChangedMessage(this, ProtocolVisibilityPropertyName));
-                Mouse.OverrideCursor = Cursors.Arrow;
+                try
+                {
+                    Messenger.Default.Send<ProtocolVisibilityChangedMessage>(new ProtocolVisibilityChangedMessage(this, ProtocolVisibilityPropertyName));
+                }
+                finally
+                {
+                    Mouse.OverrideCursor = null;
+                }
 
                 this.RaisePropertyChanged("Visibility");
             }

@@ -330,7 +330,6 @@ namespace SymeRex.Model
             if (!IsCurrentFormat(fileName) && !_fileToDelete)
                 ConvertOldToNewFormat(fileName);
 
-            // Once set, _fileToDelete is never cleared for this instance.
             if(_fileToDelete)
                fileName = DeleteAndCreateFile(fileName);
 
@@ -436,15 +435,16 @@ namespace SymeRex.Model
         }
 
         /// <summary>
-        /// Always returns the default file path, whatever fileName was. The resource is written to
-        /// _viewerConfig, not to fileName.
+        /// Always returns the default file path, whatever fileName was, and writes the resource
+        /// there. The flag is cleared, so a later valid file is read as it is.
         /// </summary>
         private string DeleteAndCreateFile(string fileName)
         {
             if (File.Exists(fileName))
                 File.Delete(fileName);
 
-            CreateViewerConfigFromResource();
+            File.WriteAllText(_defaultConfigFile, Properties.Resources._defaultConfig);
+            _fileToDelete = false;
 
             return _defaultConfigFile;
         }
@@ -482,10 +482,9 @@ namespace SymeRex.Model
                                                                                                                                                                                                    }
                                                                                                                                                                                                });
 
-                // Folders are ordered by path string, not by version, so "...3.10" sorts before
-                // "...3.9".
+                // Folders are ordered by version, so "...3.10" comes before "...3.9".
                 var lastMpManagerFolder = mpManager.
-                                    OrderByDescending(p => p).
+                                    OrderByDescending(p => new System.Version(new DirectoryInfo(p).Name.Substring(new DirectoryInfo(p).Name.ToLower().IndexOf("mpmanager ", StringComparison.Ordinal) + "mpmanager ".Length))).
                                     FirstOrDefault();
 
                 if (!String.IsNullOrEmpty(lastMpManagerFolder))

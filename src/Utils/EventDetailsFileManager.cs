@@ -59,12 +59,12 @@ namespace SymeRex.Utils
             _parent = parent;
             var filename = CreateDetailFile();
             // The write stream shares Read and the read stream shares Write, so both handles can
-            // stay open on the same file at once.
-            _fswrite = new System.IO.FileStream(filename, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Read);
-            _fsread = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Write);
+            // stay open on the same file at once. The write stream deletes the file when it closes.
+            _fswrite = new System.IO.FileStream(filename, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Read | System.IO.FileShare.Delete, DefaultBufferSize, System.IO.FileOptions.DeleteOnClose);
+            _fsread = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Write | System.IO.FileShare.Delete);
         }
 
-        private volatile bool _isWriting;
+        private int _isWriting;
         private EventDetailRowViewModel _selectedEvent;
 
         private void WriteHighLevelDetailsToFile(CEventBase filteredData, bool isLast = false)
@@ -379,7 +379,7 @@ namespace SymeRex.Utils
             var filename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
             // The handle is closed at once; the file is reopened by the two streams in the
             // constructor.
-            System.IO.File.Create(filename, DefaultBufferSize, System.IO.FileOptions.DeleteOnClose).Dispose();
+            System.IO.File.Create(filename, DefaultBufferSize).Dispose();
             return filename;
         }
 
@@ -389,10 +389,9 @@ namespace SymeRex.Utils
 
             // Only one pool worker drains the queue at a time; a worker that is already running
             // picks up this event.
-            if (_isWriting)
+            if (Interlocked.CompareExchange(ref _isWriting, 1, 0) != 0)
                 return;
 
-            _isWriting = true;
             ThreadPool.QueueUserWorkItem(w => TreatIncomingEventsQueue());
         }
 
@@ -428,7 +427,10 @@ namespace SymeRex.Utils
             }
             finally
             {
-                _isWriting = false;
+                Interlocked.Exchange(ref _isWriting, 0);
+                // An event stored after the last dequeue but before the reset found the flag set.
+                if (!_incomingEventsqueue.IsEmpty && Interlocked.CompareExchange(ref _isWriting, 1, 0) == 0)
+                    ThreadPool.QueueUserWorkItem(w => TreatIncomingEventsQueue());
             }
         }
 
@@ -441,7 +443,9 @@ namespace SymeRex.Utils
 
             
             // Requests are only added here while a task is running; a new task starts only when
-            // none exists or the last one has finished.
+            // none exists or the last one has finished. Checked under the lock, where the task
+            // also stops, so two tasks never share the read stream.
+            using (_requestLock.Get())
             if (_getElementsTask == null || _getElementsTask.IsCompleted)
             {
                 _getElementsTask = new Task(() =>
@@ -497,6 +501,12 @@ namespace SymeRex.Utils
                         using (_requestLock.Get())
                         {
                             _requestedElements.Remove(eventToTreat);
+                            // Stops under the lock, so a request added after this starts a new task.
+                            if (_requestedElements.Count == 0)
+                            {
+                                _getElementsTask = null;
+                                return;
+                            }
                         }
                     }
                 });
@@ -548,6 +558,8 @@ namespace SymeRex.Utils
 
         public void Dispose()
         {
+            _fsread.Dispose();
+            _fswrite.Dispose();
         }
     }
 }

@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Xml.Serialization;
 using DecodersHandler;
 using DecodeUtils.Enums;
 using DecodeUtils.Events;
@@ -90,6 +92,54 @@ namespace SymeRex.Tests
 
             foreach (var column in new DetailGridColumnsModel().ColumnsInfo)
                 Assert.False(string.IsNullOrEmpty(DetailGridViewModel.GetColumnValue(row, column.Name)), column.Name);
+        }
+
+        /// <summary>
+        /// The columns as a member of a larger saved object, with a member after them.
+        /// </summary>
+        public class ColumnsAndNext
+        {
+            public DetailGridColumnsModel Columns { get; set; }
+            public string Next { get; set; }
+        }
+
+        [Fact]
+        public void SavedColumnsReadBackWithTheMembersAfterThem()
+        {
+            var columns = new DetailGridColumnsModel();
+            columns.Eof.Visibility = true;
+            var serializer = new XmlSerializer(typeof(ColumnsAndNext));
+            var text = new StringWriter();
+            serializer.Serialize(text, new ColumnsAndNext { Columns = columns, Next = "after" });
+
+            var read = (ColumnsAndNext)serializer.Deserialize(new StringReader(text.ToString()));
+
+            Assert.True(read.Columns.Eof.Visibility);
+            Assert.Equal("after", read.Next);
+        }
+
+        [Fact]
+        public void AColumnShownOrHiddenIsReportedByNewColumns()
+        {
+            var columns = new DetailGridColumnsModel();
+            object reported = null;
+            columns.VisibilityChanged += (sender, e) => reported = sender;
+
+            columns.Eof.Visibility = true;
+
+            Assert.Same(columns.Eof, reported);
+        }
+
+        [Fact]
+        public void DisposingTheManagerRemovesItsFile()
+        {
+            var manager = new EventDetailsFileManager(NewGrid());
+            var file = ((FileStream)typeof(EventDetailsFileManager).GetField("_fswrite", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Name;
+            Assert.True(File.Exists(file));
+
+            manager.Dispose();
+
+            Assert.False(File.Exists(file));
         }
 
         [Fact]

@@ -81,5 +81,20 @@ namespace SymeRex.Tests
             Assert.Empty(lod.GetDetailedElementsRange(0, 1000, false, 6000));
             Assert.Null(store.GetLodDataForProtocol(""));
         }
+
+        [Fact]
+        public void AClearedStoreTakesTheNextTraceEvents()
+        {
+            var store = new HighLevelEventStore();
+            store.AddEvent(Frame("C7", 1000, 1500, ESender.PCD, "SELECT"), false);
+
+            store.ClearEvents();
+            store.AddEvent(Frame("C7", 2000, 2600, ESender.PICC, "90 00"), false);
+
+            var elements = store.GetLodDataForProtocol("C7").GetDetailedElementsRange(0, 5000, false, 6000);
+            Assert.Equal(new[] { "90 00" }, elements.Select(e => e.Str));
+            Assert.Equal(2000, store.FirstStartInTime);
+            Assert.Equal(2600, store.LastEndInTime);
+        }
     }
 }

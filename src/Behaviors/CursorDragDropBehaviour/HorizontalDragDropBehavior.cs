@@ -31,7 +31,7 @@ namespace SymeRex.Behaviors.CursorDragDropBehaviour
 
         private static void OnContainerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as HorizontalDragDropBehavior).AttachContainerListeners();
+            (d as HorizontalDragDropBehavior).AttachContainerListeners(e.OldValue as FrameworkElement);
         }
 
         protected override void OnAttached()
@@ -40,8 +40,15 @@ namespace SymeRex.Behaviors.CursorDragDropBehaviour
         }
 
 
-        private void AttachContainerListeners()
+        private void AttachContainerListeners(FrameworkElement oldContainer)
         {
+            if (oldContainer != null)
+            {
+                oldContainer.PreviewMouseMove -= PreviewMouseMove;
+                oldContainer.PreviewMouseLeftButtonUp -= PreviewMouseUp;
+            }
+            if (Container == null)
+                return;
             Container.PreviewMouseMove += PreviewMouseMove;
             Container.PreviewMouseLeftButtonUp += PreviewMouseUp;
         }

@@ -31,11 +31,12 @@ namespace SymeRex.Behaviors.CursorDragDropBehaviour
         private bool _dragStarted = false;
 
         /// <summary>
-        /// Every Container assignment adds another pair of handlers to the new container.
+        /// Every Container assignment moves the pair of handlers from the old container to the new
+        /// one.
         /// </summary>
         private static void OnContainerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as VerticalCursorDragDropBehaviour).AttachContainerListeners();
+            (d as VerticalCursorDragDropBehaviour).AttachContainerListeners(e.OldValue as UIElement);
         }
 
         protected override void OnAttached()
@@ -43,8 +44,15 @@ namespace SymeRex.Behaviors.CursorDragDropBehaviour
             AssociatedObject.PreviewMouseLeftButtonDown += PreviewMouseDown;
         }        
 
-        private void AttachContainerListeners()
+        private void AttachContainerListeners(UIElement oldContainer)
         {
+            if (oldContainer != null)
+            {
+                oldContainer.PreviewMouseMove -= PreviewMouseMove;
+                oldContainer.PreviewMouseLeftButtonUp -= PreviewMouseUp;
+            }
+            if (Container == null)
+                return;
             Container.PreviewMouseMove += PreviewMouseMove;
             Container.PreviewMouseLeftButtonUp += PreviewMouseUp;
         }

@@ -16,6 +16,10 @@ namespace SymeRex.Utils.Streams
 			}
 		}
 
+		public override int ReadTimeout { get; set; }
+
+		public override int WriteTimeout { get; set; }
+
 		public MsgPackStream(byte[] buffer) : base(buffer)
 		{
 		}
