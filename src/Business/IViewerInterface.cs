@@ -12,8 +12,8 @@ namespace SymeRex.Business
     {
         void ClearSeries ();
         void Reset ();
-        void InitGrid (string p0);
-        void UpdateDateUnit (bool o);
+        void InitGrid (string fileName);
+        void UpdateDateUnit (bool dateUnitIsNs);
         void ChangeFileName (string filename);
         void AppendLabel (string lSender, int lOrdonnee);
         /// <summary>
