@@ -1728,10 +1728,10 @@ namespace SymeRex.Business
             // Decoders may call this from several threads. LockObj serialises them, because the
             // countdown of remaining decoders and the shared wait events must not be updated
             // concurrently.
-            bool l = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(LockObj, ref l);
+                Monitor.Enter(LockObj, ref lockTaken);
 
 
                 // When the entry decoder was aborted, this marks the load aborted and wakes the
@@ -1786,7 +1786,7 @@ namespace SymeRex.Business
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                     Monitor.Exit(LockObj);
             }
         }
