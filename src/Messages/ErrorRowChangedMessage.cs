@@ -11,9 +11,9 @@ namespace SymeRex.Messages
     {
         /// <summary>
         /// Notification text that receivers can compare to tell apart a selection change coming
-        /// from the detail grid.
+        /// from the errors tab.
         /// </summary>
-        public const string SelectionChangedFromDetailGrid  = "ErrorSelectionChanged";
+        public const string SelectionChangedFromErrorsTab  = "ErrorSelectionChanged";
 
         public ErrorRowChangedMessage(EventError content, string notification) : 
             base(content, notification)
