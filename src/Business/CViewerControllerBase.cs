@@ -372,7 +372,7 @@ namespace SymeRex.Business
 
                         // The header always takes exactly 128 bytes, because the reader reads a
                         // fixed 128-byte header before the two payloads.
-                        fileStream.Write(fileHeader.ToByteArray(), 0, 128);
+                        fileStream.Write(fileHeader.ToByteArray(), 0, CMplog2Header.HEADER_SIZE);
                         byte[] originalStreamBuffer = new byte[originalStream.Length];
                         byte[] superimposedStreamBuffer = new byte[superImposedStream.Length];
                         // Each source is read whole into memory, with its length cast to int, so
@@ -468,8 +468,8 @@ namespace SymeRex.Business
                 trace1Stream = File.OpenWrite(ViewerModel.TemporaryMplogPath);
                 trace2Stream = File.OpenWrite(ViewerModel.TemporarySuperimposedMplogPath);
 
-                byte[] headerdata = new byte[128];
-                initialStream.Read(headerdata, 0, 128);
+                byte[] headerdata = new byte[CMplog2Header.HEADER_SIZE];
+                initialStream.Read(headerdata, 0, CMplog2Header.HEADER_SIZE);
 
                 CMplog2Header fileHeader = new CMplog2Header(headerdata);
 

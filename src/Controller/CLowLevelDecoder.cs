@@ -52,7 +52,7 @@ namespace SymeRex.Controller
 
             if (_decodersManager.DateUnitIsInternal())
             {
-                return ((date / 1000) / etuValue) * freq;
+                return ((date / CViewerControllerBase.DateDivisor) / etuValue) * freq;
             }
 
             return date / etuValue;
