@@ -1223,8 +1223,7 @@ namespace SymeRex
                 }
                 return "DECODERS" + ' ' + "DONE";
             }
-            var response = "DECODERS" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
-            return response;
+            return "DECODERS" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
         }
 
         private object AnalyzeTraceRemote(object param)
@@ -1243,8 +1242,7 @@ namespace SymeRex
                 }
                 return _napaAnalyzer.NapaTraceErrorAnalyze(mplogFilePath, display, original, compare);
             }
-            var response = "N_ANALYZE" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
-            return response;
+            return "N_ANALYZE" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
         }
 
         private object ExportNapaRemote(object param)
@@ -1268,8 +1266,7 @@ namespace SymeRex
                 }
                 return _napaAnalyzer.NapaTraceTimingAnalyze(mplogFilePath, fileExportPath, display);
             }
-            var response = "N_EXPORT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
-            return response;
+            return "N_EXPORT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
         }
 
         private object ExportRemote(object param)
@@ -1330,8 +1327,7 @@ namespace SymeRex
                     return "EXPORT" + ' ' + "FAIL" + ' ' + "VWR4100" + ' ' + "Error while generating export file";
                 }
             }
-            var response = "EXPORT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
-            return response;
+            return "EXPORT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
         }
 
         private void ControllerOnLoadTraceFinished(object sender, FinishedLoadTraceEventArgs finishedLoadTraceEventArgs)
@@ -1384,8 +1380,7 @@ namespace SymeRex
                     return "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR4100" + ' ' + "Error while generating export file";
                 }
             }
-            var response = "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
-            return response;
+            return "EXPORT_STAT" + ' ' + "FAIL" + ' ' + "VWR1100" + ' ' + syntax;
         }       
 
         #endregion

@@ -303,8 +303,7 @@ namespace SymeRex.Business
         public bool SaveAsPluginFile(string filename)
         {
             // With no controller, this reports success without writing anything.
-            bool res = Controller == null || Controller.SaveLogFile(filename);
-            return res;
+            return Controller == null || Controller.SaveLogFile(filename);
         }
 
         public void SaveCutTrace(string filename, double beginDate, double endDate)

@@ -225,14 +225,13 @@ namespace SymeRex.Business.Statistiques
 
                         ProtocolErrors.TotalFrames += 1;
 
-                        var esrvm = eventStatisticRowViewModel;
                         if (_statisticRowViewModels == null)
                         {
                             _statisticRowViewModels = new ObservableCollectionExtended<StatisticRowViewModel>();
                         }
                         // Rows are keyed by the pair (event type, sender). The same event type
                         // from two senders gives two rows.
-                        var row = _statisticRowViewModels.FirstOrDefault(s => s.Event == esrvm.Event && s.Sender == esrvm.Sender);
+                        var row = _statisticRowViewModels.FirstOrDefault(s => s.Event == eventStatisticRowViewModel.Event && s.Sender == eventStatisticRowViewModel.Sender);
 
                         var nrError = 0;
                         if (ProtocolErrors.TotalFrames > 0)
