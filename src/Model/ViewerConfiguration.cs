@@ -154,10 +154,10 @@ namespace SymeRex.Model
             return new TimelineEventType(protocolName);
         }
 
-        public void AddProtocol(ProtocolConfiguration protocol1Conf)
+        public void AddProtocol(ProtocolConfiguration protocolConf)
         {
             var toProtocolOrder = this.ToDictionary(ToOrder);
-            AddProtocol(protocol1Conf, toProtocolOrder);
+            AddProtocol(protocolConf, toProtocolOrder);
         }
 
         /// <summary>
@@ -165,14 +165,14 @@ namespace SymeRex.Model
         /// becomes 4. The passed object's Order is changed even when its name already exists and
         /// nothing is added.
         /// </summary>
-        private void AddProtocol(ProtocolConfiguration protocol1Conf, Dictionary<int, KeyValuePair<string, ProtocolConfiguration>> orderedProtocol)
+        private void AddProtocol(ProtocolConfiguration protocolConf, Dictionary<int, KeyValuePair<string, ProtocolConfiguration>> orderedProtocol)
         {
-            while (orderedProtocol.ContainsKey(protocol1Conf.Order))
+            while (orderedProtocol.ContainsKey(protocolConf.Order))
             {
-                protocol1Conf.Order = protocol1Conf.Order + 1;
+                protocolConf.Order = protocolConf.Order + 1;
             }
-            if(!ContainsKey(protocol1Conf.Type.Name))
-                Add(protocol1Conf.Type.Name, protocol1Conf);
+            if(!ContainsKey(protocolConf.Type.Name))
+                Add(protocolConf.Type.Name, protocolConf);
         }
 
         private int ToOrder(KeyValuePair<string, ProtocolConfiguration> arg)
@@ -344,21 +344,21 @@ namespace SymeRex.Model
                 // Entries with a null Type are dropped. Orders are made unique in file order, so
                 // 1,1,2 becomes 1,2,3. A repeated name overwrites the earlier entry, but the
                 // earlier entry's order stays reserved.
-                foreach (var type in temporaryConfig.Dictionary.Values)
+                foreach (var configuration in temporaryConfig.Dictionary.Values)
                 {
-                    if (type.Type != null)
+                    if (configuration.Type != null)
                     {
                         //prevent duplicated order
-                        while (orderedList.ContainsKey(type.Order))
+                        while (orderedList.ContainsKey(configuration.Order))
                         {
-                            type.Order = type.Order + 1;
+                            configuration.Order = configuration.Order + 1;
                         }
-                        config.Dictionary[type.Type.Name] = type;
+                        config.Dictionary[configuration.Type.Name] = configuration;
                         // Visibility changes on loaded entries are forwarded through
                         // ProtocolsVisibilityChanged.
-                        type.PropertyChanged += configuration_PropertyChanged;
+                        configuration.PropertyChanged += configuration_PropertyChanged;
 
-                        orderedList.Add(type.Order, true);
+                        orderedList.Add(configuration.Order, true);
                     }
                 }
                 textReader.Close();

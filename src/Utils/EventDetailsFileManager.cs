@@ -383,9 +383,9 @@ namespace SymeRex.Utils
             return filename;
         }
 
-        public void StoreData(CEventBase eventBases)
+        public void StoreData(CEventBase eventBase)
         {
-            _incomingEventsqueue.Enqueue(eventBases);
+            _incomingEventsqueue.Enqueue(eventBase);
 
             // Only one pool worker drains the queue at a time; a worker that is already running
             // picks up this event.
