@@ -34,8 +34,8 @@ namespace SymeRex.Behaviors
 
         private static void Element_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Control thi = sender as Control;
-            ICommand command = GetCommand(thi);
+            Control control = sender as Control;
+            ICommand command = GetCommand(control);
             // The command gets a null parameter, and the double-click is marked handled only if it
             // actually ran.
             if (command != null && command.CanExecute(null))

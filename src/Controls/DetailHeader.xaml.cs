@@ -140,7 +140,7 @@ namespace SymeRex.Controls
 
             if (_vm.Sorts.Count > 0)
             {
-                var onoff2 = false;
+                var sortFound = false;
                 foreach (var item in _vm.Sorts)
                 {
                     if (string.Compare(item.PropertyName, GetGroupDescriptor(), StringComparison.OrdinalIgnoreCase) == 0)
@@ -154,12 +154,12 @@ namespace SymeRex.Controls
                                 IsSorting = null;
                                 break;
                         }
-                        onoff2 = true;
+                        sortFound = true;
                     }
 
                 }
 
-                if (!onoff2)
+                if (!sortFound)
                 {
                     IsSorting = false;
                 }

@@ -88,25 +88,25 @@ namespace SymeRex.Controls
 				// Builds the filter file name from the trace name. "run.mplog" and "run.mp007"
 				// drop six characters and "run.mplog2" drops seven, all giving "run.xml". Any
 				// other name gets ".xml" appended unless it already ends with it.
-				var extension = filterAndTriggerViewModel.FilenameTrace;
-				if (extension.EndsWith(".mplog") || extension.EndsWith(".mp007"))
+				var filterFileName = filterAndTriggerViewModel.FilenameTrace;
+				if (filterFileName.EndsWith(".mplog") || filterFileName.EndsWith(".mp007"))
 				{
-					extension = extension.Remove(extension.Count() - 6);
+					filterFileName = filterFileName.Remove(filterFileName.Count() - 6);
 				}
 		
                 // ".mplog2" does not end with ".mplog", so at most one of the two removals
                 // applies.
-                if (extension.EndsWith(".mplog2"))
+                if (filterFileName.EndsWith(".mplog2"))
                 {
-                    extension = extension.Remove(extension.Count() - 7);
+                    filterFileName = filterFileName.Remove(filterFileName.Count() - 7);
                 }
 
-				if (!extension.EndsWith(".xml"))
+				if (!filterFileName.EndsWith(".xml"))
 				{
-					extension = extension + ".xml";
+					filterFileName = filterFileName + ".xml";
 				}
 
-				filterAndTriggerViewModel.SaveFilter(extension);
+				filterAndTriggerViewModel.SaveFilter(filterFileName);
 				// Reopens the trace file itself, not the .xml, once the filter is saved.
 				Messenger.Default.Send(new OpenTraceMessage(filterAndTriggerViewModel.FilenameTrace));
 			}

@@ -15,15 +15,15 @@ namespace SymeRex.Converters {
         /// Creates a new brush on each call; a value that is not a Color throws.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            Color amount = (Color)value;
-            return new SolidColorBrush(amount);
+            Color color = (Color)value;
+            return new SolidColorBrush(color);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             // A null value or a brush other than SolidColorBrush throws.
-            SolidColorBrush amount = (SolidColorBrush)value;
+            SolidColorBrush brush = (SolidColorBrush)value;
 
-            return amount.Color;
+            return brush.Color;
         }
         #endregion
 

@@ -21,7 +21,7 @@ namespace SymeRex.Converters {
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			double? amount = (double?) value;
 			string comment = (string) parameter;
-			string suffle = " ns";
+			string suffix = " ns";
 			string timeValue = string.Empty;
 
 			if(amount == null) {
@@ -33,22 +33,22 @@ namespace SymeRex.Converters {
 			// ns.
 			if(amount > 1e9) {
 				timeValue = ((double)amount / 1e9).ToString("N3", System.Globalization.CultureInfo.InvariantCulture);
-				suffle = " s";
+				suffix = " s";
 			}
 
 			else if(amount > 1e6) {
 				timeValue = ((double)amount / 1e6).ToString("N3", System.Globalization.CultureInfo.InvariantCulture);
-				suffle = " ms";
+				suffix = " ms";
 			}
 			else if(amount > 1000) {
 				timeValue = ((double)amount / 1000d).ToString("N3", System.Globalization.CultureInfo.InvariantCulture);
-				suffle = " µs";
+				suffix = " µs";
 			}
 			else {
 				timeValue = ((double) amount).ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
 			}
 
-			return comment + " "+ timeValue + suffle;
+			return comment + " "+ timeValue + suffix;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {

@@ -33,8 +33,8 @@ namespace SymeRex.Converters
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var witdh = (double) value;
-            return ViewportData.ToAbsoluteDuration(witdh);
+            var width = (double) value;
+            return ViewportData.ToAbsoluteDuration(width);
         }
 
         #endregion

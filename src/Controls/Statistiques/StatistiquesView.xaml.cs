@@ -19,7 +19,7 @@ namespace SymeRex.Controls.Statistiques
         {
             InitializeComponent();
 
-            ((INotifyCollectionChanged)ListViewStat.Items).CollectionChanged += List1CollectionChanged;
+            ((INotifyCollectionChanged)ListViewStat.Items).CollectionChanged += ListViewStatItems_CollectionChanged;
         }
 
         #endregion Constructeurs
@@ -30,7 +30,7 @@ namespace SymeRex.Controls.Statistiques
         /// Runs whenever the list's items change, so column widths refit to the new content instead
         /// of keeping earlier widths.
         /// </summary>
-        private void List1CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void ListViewStatItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var view = ListViewStat.View as GridView;
             // Test if view is a GridView
