@@ -19,9 +19,7 @@ namespace SymeRex.Converters {
 			var overallSpan = dateTimeValue - ViewportData.OverallStart;
 			var leftValue = ViewportData.ToAbsoluteWidth(overallSpan);
 
-			var thick = new Thickness(leftValue, 0, 0, 0);
-
-			return thick;
+			return new Thickness(leftValue, 0, 0, 0);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {

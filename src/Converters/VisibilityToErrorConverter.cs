@@ -28,8 +28,7 @@ namespace SymeRex.Converters
             if (string.IsNullOrWhiteSpace(message))
                 return null;
             // Example: "Timeout" becomes "( Error : Timeout )".
-            var messageWithErrorText = string.Format("( Error : {0} )", message);
-            return messageWithErrorText;
+            return string.Format("( Error : {0} )", message);
         }
 
         /// <summary>

@@ -163,8 +163,7 @@ namespace SymeRex.Model
     /// </summary>
     public static bool isByteNode(EventDetailNode node)
     {
-      string s = node.EventNodeType;
-      if (s == HEXA_STRING)
+      if (node.EventNodeType == HEXA_STRING)
       {
         return true;
       }

@@ -64,9 +64,7 @@ namespace SymeRex.Model
                 // key is not found or the resource is not an ImageSource.
                 object imageRes = System.Windows.Application.Current.TryFindResource(ImageName);
 
-                var image = imageRes as System.Windows.Media.ImageSource;
-
-                return image;
+                return imageRes as System.Windows.Media.ImageSource;
             }
         }
 

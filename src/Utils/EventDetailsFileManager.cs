@@ -527,8 +527,7 @@ namespace SymeRex.Utils
             if (element == null)
                 return;
 
-            var eventToManage = element;
-            var eventList = _parent.GetBrothersForEvent(eventToManage);
+            var eventList = _parent.GetBrothersForEvent(element);
 
             var whereNulls = eventList.Where(d => d.Nodes == null).ToList();
 

@@ -45,8 +45,7 @@ namespace SymeRex.Behaviors.MiniMapViewportDragDropBehaviour
         {
             // Positions are taken relative to the window, so start and current points share one
             // frame.
-            var pointerPosition = e.GetPosition(null);
-            _dragStartPosition = pointerPosition;
+            _dragStartPosition = e.GetPosition(null);
             _dragStarted = true;
         }
 
