@@ -159,7 +159,7 @@ namespace SymeRex.Controls.TraceViews
         {
             var selected = trace.SelectedEvent;
             var configuration = trace.Configuration;
-            var textBrush = (Brush)configuration.PrimaryTextBrush ?? Brushes.Black;
+            var textBrush = configuration.PrimaryTextBrush ?? Brushes.Black;
             var pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
             var typeface = new Typeface(FontFamily, FontStyle, FontWeight, FontStretch);
             var top = 2.0;
