@@ -22,7 +22,7 @@ namespace SymeRex.Converters
                               object        parameter,
                               CultureInfo   culture)
         {
-            var message = (string)value; ;
+            var message = (string)value;
             // Null, empty or whitespace-only messages return null, which leaves the bound text
             // empty.
             if (string.IsNullOrWhiteSpace(message))
