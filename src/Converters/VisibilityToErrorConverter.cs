@@ -22,14 +22,13 @@ namespace SymeRex.Converters
                               object        parameter,
                               CultureInfo   culture)
         {
-            var message = (string)value; ;
+            var message = (string)value;
             // Null, empty or whitespace-only messages return null, which leaves the bound text
             // empty.
             if (string.IsNullOrWhiteSpace(message))
                 return null;
             // Example: "Timeout" becomes "( Error : Timeout )".
-            var messageWithErrorText = string.Format("( Error : {0} )", message);
-            return messageWithErrorText;
+            return string.Format("( Error : {0} )", message);
         }
 
         /// <summary>

@@ -383,9 +383,9 @@ namespace SymeRex.Utils
             return filename;
         }
 
-        public void StoreData(CEventBase eventBases)
+        public void StoreData(CEventBase eventBase)
         {
-            _incomingEventsqueue.Enqueue(eventBases);
+            _incomingEventsqueue.Enqueue(eventBase);
 
             // Only one pool worker drains the queue at a time; a worker that is already running
             // picks up this event.
@@ -527,8 +527,7 @@ namespace SymeRex.Utils
             if (element == null)
                 return;
 
-            var eventToManage = element;
-            var eventList = _parent.GetBrothersForEvent(eventToManage);
+            var eventList = _parent.GetBrothersForEvent(element);
 
             var whereNulls = eventList.Where(d => d.Nodes == null).ToList();
 
