@@ -47,7 +47,7 @@ namespace SymeRex.ViewModel.TraceViewModels
 
     /// <summary>
     /// Guards only the _isComputingLod and _shouldRecomputeLod handshake between the viewport
-    /// handler and the worker loop. List building is guarded separately by lockk.
+    /// handler and the worker loop. List building is guarded separately by _lodLock.
     /// </summary>
     private readonly object _lkRender = new object();
 
@@ -78,7 +78,7 @@ namespace SymeRex.ViewModel.TraceViewModels
     private HorizontalCursorViewModel _minValueCursorData;
     private HorizontalCursorViewModel _valueCursorData;
 
-    private object lockk = new object();
+    private object _lodLock = new object();
     #endregion
 
     #region Constructor
@@ -485,7 +485,7 @@ namespace SymeRex.ViewModel.TraceViewModels
     /// </summary>
     private bool GetLodAlg()
     {
-      lock (lockk)
+      lock (_lodLock)
       {
         //look for Lodify algorithm
         if ( null == Parent )
@@ -508,7 +508,7 @@ namespace SymeRex.ViewModel.TraceViewModels
 
     private bool GetTraceEventList()
     {
-      lock (lockk)
+      lock (_lodLock)
       {
         // A lane cleaned up during a render has no algorithm left, even when the cache still
         // covers the view.
@@ -522,10 +522,10 @@ namespace SymeRex.ViewModel.TraceViewModels
         // widths, so just after a reload the ratio is 1. Example: a 10 s view over a cached span
         // of 30 s gives 1.0. Zooming in to 10 s over a 40 s cache gives 0.75, which triggers a
         // reload.
-        double pixPerSec = 3 * (end - start) / (_listLodTo - _listLodFrom);
+        double spanRatio = 3 * (end - start) / (_listLodTo - _listLodFrom);
         // Reload when the view leaves the cached range, or when zoom changes the ratio outside 0.9
         // to 2.5.
-        if ( start < _listLodFrom || end > _listLodTo || pixPerSec > 2.5 || pixPerSec < 0.9 )
+        if ( start < _listLodFrom || end > _listLodTo || spanRatio > 2.5 || spanRatio < 0.9 )
         { // we must recompute the event list
           double cstart = ViewportData.StartStatic;
           double cduration = ViewportData.DurationStatic;
@@ -552,7 +552,7 @@ namespace SymeRex.ViewModel.TraceViewModels
 
     private bool GetMinimapEventList()
     {
-      lock ( lockk )
+      lock ( _lodLock )
       {
         if ( _lodAlgorithm == null )
           return false;
@@ -671,7 +671,7 @@ namespace SymeRex.ViewModel.TraceViewModels
         _eventList.Clear();
       _eventList = null;
 
-      lock (lockk)
+      lock (_lodLock)
         _lodAlgorithm = null;
 
       // Clears the parents
