@@ -9,7 +9,7 @@ namespace SymeRex.ViewModel
     /// <summary>
     /// Prompt text shown in the dialog. It is returned unchanged by UnitChangeLabel.
     /// </summary>
-    private const string UNITCHNAGELABEL = "Please enter frenquency and/or Fi,Di factors to be used at the\nbeginning of the log for a correct Etu viewing.";
+    private const string UNITCHANGELABEL = "Please enter frenquency and/or Fi,Di factors to be used at the\nbeginning of the log for a correct Etu viewing.";
 
     #region UnitFields
     private float _frequency;
@@ -44,7 +44,7 @@ namespace SymeRex.ViewModel
     {
       get
       {
-        return UNITCHNAGELABEL;
+        return UNITCHANGELABEL;
       }
     }
     public float Frequency
