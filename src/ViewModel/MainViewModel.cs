@@ -818,10 +818,10 @@ namespace SymeRex.ViewModel
             {
                 // The message carries the old value and the new value, so receivers can tell
                 // whether the state changed.
-                bool etuActivatedIsUpdated = _isEtuActivated;
+                bool wasEtuActivated = _isEtuActivated;
                 _isEtuActivated = value;
                 Timeunit = value ? Timeunit.Etu : TimeUnitTraceBase;
-                Messenger.Default.Send(new EtuChangedMessage(etuActivatedIsUpdated, value, "IsEtuActivated"));
+                Messenger.Default.Send(new EtuChangedMessage(wasEtuActivated, value, "IsEtuActivated"));
                     
                 RaisePropertyChanged("IsEtuActivated");
             }
