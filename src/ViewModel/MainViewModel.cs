@@ -448,8 +448,7 @@ namespace SymeRex.ViewModel
 
             _filterAndTrigger.FilenameTrace = Filename;
 
-            CDecodersManager decoderManager = CDecodersManager.DecodersManager;
-            foreach (CDecoder decoder in decoderManager.Decoders)
+            foreach (CDecoder decoder in CDecodersManager.DecodersManager.Decoders)
             {
                 _filterAndTrigger.AddListOfReaderFrameInFilter(decoder.Name, decoder.GetReaderFrames());
                 _filterAndTrigger.AddListOfCardFrameInFilter(decoder.Name, decoder.GetCardFrames());
@@ -486,8 +485,7 @@ namespace SymeRex.ViewModel
                
             }
 
-            CDecodersManager decoderManager = CDecodersManager.DecodersManager;
-            foreach (CDecoder decoder in decoderManager.Decoders)
+            foreach (CDecoder decoder in CDecodersManager.DecodersManager.Decoders)
             {
                 if (_filterAndTrigger.ProtocolFilterList.FirstOrDefault(p => p.Name == decoder.Name) == null)
                 {

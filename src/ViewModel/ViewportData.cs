@@ -450,8 +450,7 @@ namespace SymeRex.ViewModel
         ///</summary>
         public void MoveViewPortFromWidth(double amount)
         {
-            var widthPosition = amount;
-            var viewportRelativeDuration = ToViewportRelativeDuration(widthPosition);
+            var viewportRelativeDuration = ToViewportRelativeDuration(amount);
             MoveViewPort(viewportRelativeDuration);
         }
 

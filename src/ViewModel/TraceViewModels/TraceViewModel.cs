@@ -375,8 +375,7 @@ namespace SymeRex.ViewModel.TraceViewModels
         return null;
 
       // The bounds are strict, so a click exactly on an event's start or end edge finds no event.
-      var element = EventList.FirstOrDefault( d => d.Date < clickedDate && d.Date + d.Duration > clickedDate );
-      return element;
+      return EventList.FirstOrDefault( d => d.Date < clickedDate && d.Date + d.Duration > clickedDate );
     }
 
     #endregion Commands actions
