@@ -175,7 +175,7 @@ namespace SymeRex.ViewModel
 
             if(timeSpan > STEP_SIZE * STEP_COUNT)
             {
-                return (timeSpan / (STEP_COUNT * STEP_SIZE))*100;
+                return (timeSpan / (STEP_COUNT * STEP_SIZE))*STEP_SIZE;
             }
             return Math.Max(timeSpan / STEP_COUNT, 1);
         }
