@@ -39,7 +39,7 @@ namespace SymeRex.ViewModel.Statistiques
 
         private const string StatisticsRealizedBetweenCursors = "Between cursors";
 
-        private const string StatisticsRealizedOnWholeCursors = "On whole trace";
+        private const string StatisticsRealizedOnWholeTrace = "On whole trace";
 
         #endregion
 
@@ -101,7 +101,7 @@ namespace SymeRex.ViewModel.Statistiques
             // The combo box lists both modes. The second entry, the whole trace, is the default,
             // and it is set on the field so that the setter's cursor side effects are not
             // triggered during construction.
-            StatisticsRealized = new List<string> { StatisticsRealizedBetweenCursors, StatisticsRealizedOnWholeCursors };
+            StatisticsRealized = new List<string> { StatisticsRealizedBetweenCursors, StatisticsRealizedOnWholeTrace };
             _selectRealized = StatisticsRealized[1];
 
             _cursorVisibility = Visibility.Collapsed;
@@ -234,7 +234,7 @@ namespace SymeRex.ViewModel.Statistiques
                 {
                     AddCursor();
                 }
-                else if (StatisticsRealizedOnWholeCursors == _selectRealized)
+                else if (StatisticsRealizedOnWholeTrace == _selectRealized)
                 {
                     RemoveCursor();
                 }
