@@ -94,8 +94,8 @@ namespace SymeRex.Tests
             Assert.True(decoder.DecoderVisibility);
             decoder.FilterEventStatDate(15, 55);
 
-            Assert.Equal(1, Count(decoder.EventStatisticRowViewModels, "REQA"));
-            Assert.Equal(1, Count(decoder.EventStatisticRowViewModels, "ATQA"));
+            Assert.Equal(1, Count(decoder.StatisticRowViewModels, "REQA"));
+            Assert.Equal(1, Count(decoder.StatisticRowViewModels, "ATQA"));
         }
 
         [Fact]
@@ -111,7 +111,7 @@ namespace SymeRex.Tests
             decoder.FilterEventStatDate(35, 55);
             decoder.RemoveFilterEventStatDate();
 
-            Assert.Equal(3, Count(decoder.EventStatisticRowViewModels, "REQA"));
+            Assert.Equal(3, Count(decoder.StatisticRowViewModels, "REQA"));
         }
 
         [Fact]
@@ -122,8 +122,8 @@ namespace SymeRex.Tests
 
             decoder.RemoveFilterEventStatDate();
 
-            Assert.NotNull(decoder.EventStatisticRowViewModels);
-            Assert.Equal(1, Count(decoder.EventStatisticRowViewModels, "REQA"));
+            Assert.NotNull(decoder.StatisticRowViewModels);
+            Assert.Equal(1, Count(decoder.StatisticRowViewModels, "REQA"));
         }
 
         [Fact]
@@ -135,8 +135,8 @@ namespace SymeRex.Tests
 
             decoder.ProcessData(Block(Frame("REQA", ESender.PCD_A, 0, 10)));
 
-            Assert.Contains(nameof(DecoderViewModel.EventStatisticRowViewModels), changed);
-            Assert.Equal(1, Count(decoder.EventStatisticRowViewModels, "REQA"));
+            Assert.Contains(nameof(DecoderViewModel.StatisticRowViewModels), changed);
+            Assert.Equal(1, Count(decoder.StatisticRowViewModels, "REQA"));
         }
 
         [Fact]
@@ -171,7 +171,7 @@ namespace SymeRex.Tests
             decoder.ProcessData(block);
             traceInfo.AddEventBlock(block);
 
-            Assert.Equal(2, Count(decoder.EventStatisticRowViewModels, "I-BLOCK"));
+            Assert.Equal(2, Count(decoder.StatisticRowViewModels, "I-BLOCK"));
             Assert.Equal(2, traceInfo.TraceInfo.EventNumberTrace);
             Assert.Equal("12 bytes (Card: 7 bytes, Reader: 5 bytes)", traceInfo.TraceInfo.DataTransferred);
             traceInfo.Cleanup();

@@ -23,7 +23,7 @@ namespace SymeRex.ViewModel.Statistiques
         {
             _analyzer = new StatisticAnalyser();
             _decoderName = decoder.DecoderName;
-            EventStatisticRowViewModels = new ObservableCollectionExtended<StatisticRowViewModel>();
+            StatisticRowViewModels = new ObservableCollectionExtended<StatisticRowViewModel>();
             _decoderVisibility = false;
             CanShow = false;
         }
@@ -52,17 +52,17 @@ namespace SymeRex.ViewModel.Statistiques
             }
         }
 
-        private ObservableCollectionExtended<StatisticRowViewModel> _eventStatisticRowViewModels;
-        public ObservableCollectionExtended<StatisticRowViewModel> EventStatisticRowViewModels
+        private ObservableCollectionExtended<StatisticRowViewModel> _statisticRowViewModels;
+        public ObservableCollectionExtended<StatisticRowViewModel> StatisticRowViewModels
         {
-            get { return _eventStatisticRowViewModels; }
+            get { return _statisticRowViewModels; }
             set
             {
-                if (_eventStatisticRowViewModels == value)
+                if (_statisticRowViewModels == value)
                     return;
 
-                _eventStatisticRowViewModels = value;
-                RaisePropertyChanged("EventStatisticRowViewModels");
+                _statisticRowViewModels = value;
+                RaisePropertyChanged("StatisticRowViewModels");
             }
         }
         public ErrorsRepository ErrorsRepository { get; set; }
@@ -94,7 +94,7 @@ namespace SymeRex.ViewModel.Statistiques
                 return;
             _analyzer.ProcessDataBlock(cEventBlock);
             // The rows collection is replaced by the analyser's own collection.
-            EventStatisticRowViewModels = _analyzer.StatisticRowViewModels;
+            StatisticRowViewModels = _analyzer.StatisticRowViewModels;
             ErrorsRepository = _analyzer.ProtocolErrors;
 
             // The first processed block makes the decoder visible and showable; it is never hidden
@@ -108,13 +108,13 @@ namespace SymeRex.ViewModel.Statistiques
         public void FilterEventStatDate(double startDate, double endDate)
         {
             // Dates are passed as doubles and their order is not checked here.
-            EventStatisticRowViewModels = _analyzer.FilterEventDate(startDate, endDate);
+            StatisticRowViewModels = _analyzer.FilterEventDate(startDate, endDate);
         }
 
         public void RemoveFilterEventStatDate()
         {
             // The analyser keeps the whole-trace rows.
-            EventStatisticRowViewModels = _analyzer.StatisticRowViewModels;
+            StatisticRowViewModels = _analyzer.StatisticRowViewModels;
         }
 
         private void UpdateVisibility()

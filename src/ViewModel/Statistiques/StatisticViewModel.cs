@@ -254,7 +254,7 @@ namespace SymeRex.ViewModel.Statistiques
                 if (_selectedDecoder != null)
                 {
                     return _decoders.First(p => p.DecoderName == _selectedDecoder.DecoderName)
-                        .EventStatisticRowViewModels;
+                        .StatisticRowViewModels;
                 }
                 return null;
             }
