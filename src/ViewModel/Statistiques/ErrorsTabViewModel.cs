@@ -219,10 +219,10 @@ namespace SymeRex.ViewModel.Statistiques
             RaisePropertyChanged("Configuration");
         }
 
-        public void AddEventBlock(List<DecoderViewModel> decoder)
+        public void AddEventBlock(List<DecoderViewModel> decoders)
         {
             // With a null or empty list, only the charts are redrawn.
-            Decoders = decoder;
+            Decoders = decoders;
             // Composer le tableau d'erreur
             if (_decoders != null && _decoders.Count > 0)
             {
