@@ -1112,12 +1112,11 @@ namespace SymeRex.ViewModel.Statistiques
             {
                 if (this._decoders.Count == 0)
                     return;
-                CEventBlock data = new CEventBlock
+                cEventBlock = new CEventBlock
                 {
                     DecoderName = this._decoders.FirstOrDefault().DecoderName,
                     LineName = ViewerStringResources.EndOfDecoding
                 };
-                cEventBlock = data;
             }
 
             CDecoder tmpDecoder = DecodersHandler.CDecodersManager.DecodersManager.GetDecoder(cEventBlock.DecoderName);
@@ -1134,17 +1133,14 @@ namespace SymeRex.ViewModel.Statistiques
            
             foreach (DecoderViewModel decoder in _decoders)
             {
-                DecoderViewModel dec1;
-
                 if (decoder == null || decoder.DecoderName != tmpDecoder.DecoderName)
                 {
                     continue;
                 }
 
-                dec1 = decoder;
                 // Per-block processing is queued on the dispatcher at Loaded priority. It
                 // therefore runs after this method returns, not during the loop.
-                CrossThreadUtility.InvokeAction(DispatcherPriority.Loaded, () => dec1.ProcessData(cEventBlock));
+                CrossThreadUtility.InvokeAction(DispatcherPriority.Loaded, () => decoder.ProcessData(cEventBlock));
 
                 found = true;
                 break;
