@@ -841,7 +841,7 @@ namespace SymeRex.ViewModel.Statistiques
         /// </summary>
         public RelayCommand ExportToCsvCommand { get; set; }
 
-        #region Nettoyage dâ€™Ã©vÃ¨nements
+        #region Nettoyage d’évènements
 
         /// <summary>
         /// Each raw list is emptied in place rather than having its reference dropped, so any other
