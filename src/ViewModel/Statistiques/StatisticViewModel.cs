@@ -39,7 +39,7 @@ namespace SymeRex.ViewModel.Statistiques
 
         private const string StatisticsRealizedBetweenCursors = "Between cursors";
 
-        private const string StatisticsRealizedOnWholeCursors = "On whole trace";
+        private const string StatisticsRealizedOnWholeTrace = "On whole trace";
 
         #endregion
 
@@ -101,7 +101,7 @@ namespace SymeRex.ViewModel.Statistiques
             // The combo box lists both modes. The second entry, the whole trace, is the default,
             // and it is set on the field so that the setter's cursor side effects are not
             // triggered during construction.
-            StatisticsRealized = new List<string> { StatisticsRealizedBetweenCursors, StatisticsRealizedOnWholeCursors };
+            StatisticsRealized = new List<string> { StatisticsRealizedBetweenCursors, StatisticsRealizedOnWholeTrace };
             _selectRealized = StatisticsRealized[1];
 
             _cursorVisibility = Visibility.Collapsed;
@@ -234,7 +234,7 @@ namespace SymeRex.ViewModel.Statistiques
                 {
                     AddCursor();
                 }
-                else if (StatisticsRealizedOnWholeCursors == _selectRealized)
+                else if (StatisticsRealizedOnWholeTrace == _selectRealized)
                 {
                     RemoveCursor();
                 }
@@ -254,7 +254,7 @@ namespace SymeRex.ViewModel.Statistiques
                 if (_selectedDecoder != null)
                 {
                     return _decoders.First(p => p.DecoderName == _selectedDecoder.DecoderName)
-                        .EventStatisticRowViewModels;
+                        .StatisticRowViewModels;
                 }
                 return null;
             }
@@ -1112,12 +1112,11 @@ namespace SymeRex.ViewModel.Statistiques
             {
                 if (this._decoders.Count == 0)
                     return;
-                CEventBlock data = new CEventBlock
+                cEventBlock = new CEventBlock
                 {
                     DecoderName = this._decoders.FirstOrDefault().DecoderName,
                     LineName = ViewerStringResources.EndOfDecoding
                 };
-                cEventBlock = data;
             }
 
             CDecoder tmpDecoder = DecodersHandler.CDecodersManager.DecodersManager.GetDecoder(cEventBlock.DecoderName);
@@ -1134,17 +1133,14 @@ namespace SymeRex.ViewModel.Statistiques
            
             foreach (DecoderViewModel decoder in _decoders)
             {
-                DecoderViewModel dec1;
-
                 if (decoder == null || decoder.DecoderName != tmpDecoder.DecoderName)
                 {
                     continue;
                 }
 
-                dec1 = decoder;
                 // Per-block processing is queued on the dispatcher at Loaded priority. It
                 // therefore runs after this method returns, not during the loop.
-                CrossThreadUtility.InvokeAction(DispatcherPriority.Loaded, () => dec1.ProcessData(cEventBlock));
+                CrossThreadUtility.InvokeAction(DispatcherPriority.Loaded, () => decoder.ProcessData(cEventBlock));
 
                 found = true;
                 break;
