@@ -56,9 +56,9 @@ namespace SymeRex.ViewModel
       ChangeFileName( fileName );
     }
 
-    public void UpdateDateUnit( bool o )
+    public void UpdateDateUnit( bool dateUnitIsNs )
     {
-      _mainViewModel.ChangeTimeUnit( o ? Timeunit.Ns : Timeunit.Clk );
+      _mainViewModel.ChangeTimeUnit( dateUnitIsNs ? Timeunit.Ns : Timeunit.Clk );
     }
 
     public void ChangeFileName( string filename )
